@@ -1,0 +1,8 @@
+namespace BrateVia.Enums
+{
+    public enum FieldTypes
+    {
+        Data,
+        Link
+    }
+}

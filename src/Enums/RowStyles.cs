@@ -1,0 +1,9 @@
+namespace BrateVia.Enums
+{
+    public enum RowStyles
+    {
+        Inline,
+        Marquee,
+        ListView
+    }
+}

@@ -1,0 +1,178 @@
+using System;
+using System.Collections.Generic;
+using System.Net.Http;
+using System.Net.Http.Formatting;
+using System.Runtime.Serialization.Formatters;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace BrateVia.Interop
+{
+    /// <summary>
+    /// Client for the push web service; SessionId is static, so every instance shares the one
+    /// session set by InitializeSession.
+    /// </summary>
+    class FusionServiceClient
+    {
+
+        public static string SessionId { get; set; }
+
+        /// <summary>
+        /// Builds a new HttpClient per call. IsInitial leaves out the SessionId header; CallbackId
+        /// is sent only when not empty.
+        /// </summary>
+        private HttpClient GetClient(bool IsInitial = false, string CallbackId = "") 
+        {
+            HttpClient thisClient = new HttpClient();
+            
+            thisClient.BaseAddress = new Uri(BrateVia.Helpers.SharedHelpers.FusionServiceAddress);
+            if (!IsInitial)
+            {
+                thisClient.DefaultRequestHeaders.Add("SessionId", FusionServiceClient.SessionId);
+            }
+
+            if (!string.IsNullOrEmpty(CallbackId))
+            {
+                thisClient.DefaultRequestHeaders.Add("CallbackId", CallbackId);
+            }
+
+            return thisClient;
+        }
+
+        /// <summary>
+        /// Reports any failure in a message box and then rethrows, so callers still get the
+        /// exception after the user has seen it.
+        /// </summary>
+        public async Task<string> CallServiceGet(string MethodName, string ParametersIn)
+        {
+            try
+            {
+                HttpClient thisClient = GetClient();
+
+                thisClient.BaseAddress = new Uri(BrateVia.Helpers.SharedHelpers.FusionServiceAddress);
+                // MethodName is taken relative to BaseAddress and ParametersIn is appended raw
+                // after "?", so callers must pass an already encoded query string.
+                HttpResponseMessage OutputData = await thisClient.GetAsync(new Uri(MethodName + "?" + ParametersIn, UriKind.Relative));
+                if (!(OutputData.IsSuccessStatusCode))
+                {
+                    Exception exceptReturn = await CreateExceptionFromResponseErrors(OutputData);
+                    System.Windows.Forms.MessageBox.Show("Error - " + MethodName + "  - " + exceptReturn.ToString());
+                    throw exceptReturn;
+                }
+
+                return await OutputData.Content.ReadAsStringAsync();
+            }
+            catch (Exception Ex)
+            {
+                System.Windows.Forms.MessageBox.Show("CallServiceGet " + MethodName + ": " + Ex.Message);
+                throw Ex;
+            }
+        }
+
+        /// <summary>
+        /// Posts ParametersIn as JSON. A non-success status is shown in a message box and thrown;
+        /// the body is returned as a string on success.
+        /// </summary>
+        public async Task<string> CallServicePost(string MethodName, object ParametersIn, string CallbackId = "")
+        {
+            HttpClient thisClient = GetClient(false, CallbackId);
+            HttpResponseMessage OutputData = await thisClient.PostAsJsonAsync(new Uri( MethodName, UriKind.Relative) , ParametersIn);
+            if (!(OutputData.IsSuccessStatusCode))
+            {
+                    Exception exceptReturn = await CreateExceptionFromResponseErrors(OutputData);
+                    System.Windows.Forms.MessageBox.Show("Error - " + MethodName + "  - " + exceptReturn.ToString());
+                    throw exceptReturn;
+                }
+                return await OutputData.Content.ReadAsStringAsync();
+        }
+
+        public async Task<string> InitializeSession(string _SessionId, string ConnectionId, string SYSPROXml)
+        {
+            FusionServiceClient.SessionId = _SessionId;
+            // The session id must be stored before this call, because GetClient reads the static
+            // SessionId for the header.
+            string returnvalue = await this.CallServiceGet("api/UXPushWeb/InitializeSession", "SessionId=" + FusionServiceClient.SessionId + "&ConnectionId=" + ConnectionId + "&SYSPROXml=" + SYSPROXml);
+            return returnvalue;
+        }
+
+        /// <summary>
+        /// Posts the script, then blocks this thread until InvocationCallbackContinue is called for
+        /// the same instance with the result.
+        /// </summary>
+        public async Task<string> InvokeScriptOnClient(string RawScript)
+        {
+            string CallbackId = Guid.NewGuid().ToString();
+            await this.CallServicePost("api/UXPushWeb/InvokeScript", RawScript, CallbackId);
+            // The callback is registered only after the post completes, so a reply that arrives
+            // before this line finds no entry under CallbackId.
+            FusionServiceClient.CallbackHolders.Add(CallbackId, this);
+            // The event is manual reset and is never reset, so after the first reply any later
+            // call on the same instance returns at once with the previous value.
+            threadHolder.WaitOne();
+            FusionServiceClient.CallbackHolders.Remove(CallbackId);
+
+            return threadReturnValue;
+        }
+
+        private ManualResetEvent threadHolder = new ManualResetEvent(false);
+        /// <summary>
+        /// Shared across all instances and not synchronized; keyed by callback id.
+        /// </summary>
+        public static Dictionary<string, FusionServiceClient> CallbackHolders = new Dictionary<string, FusionServiceClient>();
+        private string threadReturnValue;
+
+        /// <summary>
+        /// Stores the value before Set so the waiting thread sees it when released.
+        /// </summary>
+        public void InvocationCallbackContinue(string CallbackValue)
+        {
+            threadReturnValue = CallbackValue;
+            threadHolder.Set();
+        }
+
+        public async Task<string> InitializeHtmlForScreen(string RawJson)
+        {
+            string returnvalue = await this.CallServicePost("api/UXPushWeb/InitializeHtmlForScreen", RawJson);
+            return returnvalue;
+        }
+
+        public async Task<string> InitializeHtmlForDesignerScreen(string RawJson)
+        {
+            string returnvalue = await this.CallServicePost("api/UXPushWeb/InitializeHtmlForDesignerScreen", RawJson);
+            return returnvalue;
+        }
+
+        public async Task<string> InitializeHtmlForModal(string RawJson)
+        {
+            string returnvalue = await this.CallServicePost("api/UXPushWeb/InitializeHtmlForModal", RawJson);
+            return returnvalue;
+        }
+
+        public async Task<string> RenderHtmlAndSend(string RawJson)
+        {
+            string returnvalue = await this.CallServicePost("api/UXPushWeb/RenderHtmlAndSend", RawJson);
+            return returnvalue;
+        }
+
+        public async Task<string> SetAvailableFields(string RawJson)
+        {
+            string returnvalue = await this.CallServicePost("api/UXPushWeb/SetAvailableFields", RawJson);
+            return returnvalue;
+        }
+
+        /// <summary>
+        /// For 400 responses the body becomes the message; for any other status only the code and
+        /// reason phrase are used.
+        /// </summary>
+        private async Task<Exception> CreateExceptionFromResponseErrors(HttpResponseMessage response)
+        {
+            string exceptionContext = "Http Response Code:  " + response.StatusCode + " - " + response.ReasonPhrase;
+            if (response.StatusCode == System.Net.HttpStatusCode.BadRequest)
+            {
+                exceptionContext = await response.Content.ReadAsStringAsync();
+            }
+
+            return new Exception(exceptionContext);
+        }
+    }
+}
