@@ -1536,7 +1536,7 @@ namespace BrateVia
                 if (!string.IsNullOrEmpty(TileParameters) && TileParameters != "\"\"")
                 {
                     var JsonOut = HelperMethod.Deserialize<Dictionary<string, string>>(TileParameters);
-                    XElement XMLOut = HelperMethod.ConvertJSONToXElement(TileParameters, "Parameters");
+                    XDocument XMLOut = HelperMethod.ConvertJSONToXElement(TileParameters, "Parameters");
                     // Only the children of the Parameters element are copied, so each tile
                     // parameter becomes a direct child of <Tile> beside <Name>.
                     foreach (XElement ParameterNode in XMLOut.Element("Parameters").Elements())

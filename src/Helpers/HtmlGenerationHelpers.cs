@@ -8,7 +8,6 @@ using BrateVia.Enums;
 using RazorEngine;
 using RazorEngine.Templating;
 using System.IO;
-using BrateVia.Models.Non_Serialized;
 using BrateVia.Models.Other;
 using System.Web;
 using BrateVia.Models.Interop;

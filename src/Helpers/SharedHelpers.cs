@@ -5,7 +5,6 @@ using BrateVia.Interop;
 using System.Xml.Serialization;
 using BrateVia.Models;
 using BrateVia.Interfaces;
-using BrateVia.Controls;
 using BrateVia.Enums;
 
 namespace BrateVia.Helpers

@@ -9,7 +9,6 @@ using System.Xml.Linq;
 using System.DirectoryServices.AccountManagement;
 using System.IO;
 using BrateVia.Interfaces;
-using HRCE = BrateVia.HarmonyCommunicationEventHandler;
 using BrateVia.Enums;
 using BrateVia.Models.Interop;
 using BrateVia.Processing;
@@ -407,7 +406,7 @@ namespace BrateVia.Interop
             }
             catch (Exception ex)
             {
-                return "{ \"ErrorMessage\": \"" + sh.Serialize(ex.Message) + "\" }";
+                return "{ \"ErrorMessage\": " + sh.Serialize(ex.Message) + " }";
             }
         }
 

@@ -35,14 +35,14 @@ namespace BrateVia.Processing
 
                 if (inputData.Operation == "eventTrigged")
                 {
-                    var belmevel = new Interop.BELMEVELCommunication();
+                    var belmevel = new Interop.SYSPROCommunication();
                     HtmlInterop.HandleEventTriggered(inputData);
                     CallbackIndex = inputData.CallbackIndex;
                     return "{ \"Success\": \"true\"  }";
                 }
                 else if (inputData.Operation == "logMessage")
                 {
-                    var belmevel = new Interop.BELMEVELCommunication();
+                    var belmevel = new Interop.SYSPROCommunication();
 
                     HtmlInterop.LogMessage(inputData.AdditionalField1);
 
@@ -58,7 +58,7 @@ namespace BrateVia.Processing
                 }
                 else if (inputData.Operation == "performPredictiveSearch")
                 {
-                    var belmevel = new Interop.BELMEVELCommunication();
+                    var belmevel = new Interop.SYSPROCommunication();
                     var resultList = belmevel.PerformPredictiveSearch(inputData.KeyField, inputData.KeyFieldValue);
                     CallbackIndex = inputData.CallbackIndex;
                     return sh.Serialize(resultList);
@@ -159,9 +159,9 @@ namespace BrateVia.Processing
                 {
                     Console.WriteLine("queryForCard - 0");
                     var sh2 = new Serialization.SerializationHelper();
-                    var belmevel = new Interop.BELMEVELCommunication();
+                    var belmevel = new Interop.SYSPROCommunication();
 
-                    var cardContent = HtmlInterop.RetrieveSamplesFile(Helpers.SharedHelpers.BELMEVELInstance, "UX_CARD_" + inputData.FinalParameter + ".xml");
+                    var cardContent = HtmlInterop.RetrieveSamplesFile(Helpers.SharedHelpers.SYSPROInstance, "UX_CARD_" + inputData.FinalParameter + ".xml");
 
                     // One XML file will contain all of the card's metadata required for QueryBusinessObject.
                     // Split off the file into Card Metadata and the XML to be send to B.O.
@@ -243,7 +243,7 @@ namespace BrateVia.Processing
                 {
                     Helpers.LogHelper.LogMessage("queryForTiles - 0");
                     var sh2 = new Serialization.SerializationHelper();
-                    var belmevel = new Interop.BELMEVELCommunication();
+                    var belmevel = new Interop.SYSPROCommunication();
                     var objectNameArray = sh2.Deserialize<List<string>>(inputData.Application);
                     var metadataFieldName = inputData.KeyField;
 
@@ -258,7 +258,7 @@ namespace BrateVia.Processing
                     // Get the raw dictionary of Key Fields from the model
                     if (!string.IsNullOrEmpty(inputData.KeyFieldValue) && inputData.KeyFieldValue != "\"\"")
                     {
-                        sKeyXml = sh2.ConvertJSONToXml(inputData.KeyFieldValue, "BELMEVELKeyData");
+                        sKeyXml = sh2.ConvertJSONToXml(inputData.KeyFieldValue, "SYSPROKeyData");
                     }
 
                     // Get the raw dictionary or filters to complete the query for the tiles.
@@ -411,13 +411,13 @@ namespace BrateVia.Processing
                 }
                 else
                 {
-                    CallbackMethod = "belmevelInterop.interopCallbackReceived";
-                    return "{ 'ErrorMessage': 'Command not recognized.' }";
+                    CallbackMethod = "sysproInterop.interopCallbackReceived";
+                    return "{ \"ErrorMessage\": \"Command not recognized.\" }";
                 }
             }
             catch (Exception e)
             {
-                CallbackMethod = "belmevelInterop.interopCallbackReceived";
+                CallbackMethod = "sysproInterop.interopCallbackReceived";
                 CallbackIndex = InputBlobObject.CallbackIndex;
                 string sMessage = e.Message;
                 if(e.InnerException != null)

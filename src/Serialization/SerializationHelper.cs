@@ -240,7 +240,7 @@ namespace BrateVia.Serialization
 
             if (Helpers.SharedHelpers.HarmonyEnabled && AddHarmonyCards && XmlDoc.Descendants("CardsAvailable").Count() > 0)
             {
-                Interop.BELMEVELCommunication interop = new Interop.BELMEVELCommunication();
+                Interop.SYSPROCommunication interop = new Interop.SYSPROCommunication();
                 var cardsAvailableElement = interop.GetHarmonyWidgetsList("");
                 XmlDoc.Descendants("CardsAvailable").First().AddAfterSelf(cardsAvailableElement);
             }
@@ -264,7 +264,7 @@ namespace BrateVia.Serialization
 
         // Note: Collections included are based on rigid schema, including any names not required in REST may cause failure.
         private static readonly string[] ExcludedCategoryNodes = {
-            "BELMEVELKeyData", "CardsAvailable", "LinksAvailable",
+            "SYSPROKeyData", "CardsAvailable", "LinksAvailable",
             "TilesAvailable", "ToolbarActions", "HarmonyWidgetsAvailable",
             "GridLists"
         };
