@@ -1,6 +1,12 @@
 using System;
 using System.IO;
 using BrateVia.Helpers;
+using BrateVia.Interop;
+using BrateVia.Models.Interop;
+using BrateVia.Processing;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace BrateVia.Tests
 {
@@ -29,6 +35,34 @@ namespace BrateVia.Tests
                     lock (Callbacks) Callbacks.Add(Command + "|" + Data);
             };
             return Control;
+        }
+
+        /// <summary>
+        /// Sends one page request through the code's own request handler, as the page's
+        /// window.external.callFromScript does, and returns the reply's OutputData.
+        /// </summary>
+        public static string Request(UXBrowserRehosted Control, InputDataModel Input)
+        {
+            string CallbackIndex = "", CallbackMethod = "";
+            return new ModelProcessor(new ScriptingInterface(Control)).callFromScriptHandler(Input, ref CallbackIndex, ref CallbackMethod);
+        }
+
+        /// <summary>
+        /// Runs Action in the code's business-object mocking mode, with each business object's
+        /// reply in the file that mode reads (one file in the working folder on Linux).
+        /// </summary>
+        public static void Mocking(Action Action, params string[] BusinessObjectReplies)
+        {
+            for (int i = 0; i < BusinessObjectReplies.Length; i += 2)
+                File.WriteAllText(@"c:\temp\schemas\" + BusinessObjectReplies[i] + "out.xml", BusinessObjectReplies[i + 1]);
+            SharedHelpers.IsMocking = true;
+            try { Action(); }
+            finally
+            {
+                SharedHelpers.IsMocking = false;
+                for (int i = 0; i < BusinessObjectReplies.Length; i += 2)
+                    File.Delete(@"c:\temp\schemas\" + BusinessObjectReplies[i] + "out.xml");
+            }
         }
 
         static string FindRoot()
