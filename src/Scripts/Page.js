@@ -244,7 +244,7 @@ var sysproInterop = (function () {
     function escapeHtml(text) {
         var holder = document.createElement('span');
         holder.textContent = text === null || text === undefined ? '' : String(text);
-        return holder.innerHTML;
+        return holder.innerHTML.replace(/"/g, '&quot;');
     }
 
     function showMenu(id, html, x, y) {
