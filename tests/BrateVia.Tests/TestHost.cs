@@ -23,14 +23,14 @@ namespace BrateVia.Tests
             return Path.Combine(Root, "examples", Name);
         }
 
-        public static UXBrowserRehosted Create(System.Collections.Generic.List<string> Callbacks = null)
+        public static UXBrowserRehosted Create(System.Collections.Generic.List<string> Callbacks = null, string Settings = null)
         {
             Directory.SetCurrentDirectory(Root);
             var Control = new UXBrowserRehosted();
             Control.BrowserCallback += (ref string Command, ref string Data) =>
             {
                 if (Command == "GetSysproInfo")
-                    Data = File.ReadAllText(Example("settings.xml"));
+                    Data = File.ReadAllText(Settings ?? Example("settings.xml"));
                 else if (Callbacks != null)
                     lock (Callbacks) Callbacks.Add(Command + "|" + Data);
             };
@@ -38,13 +38,17 @@ namespace BrateVia.Tests
         }
 
         /// <summary>
-        /// Sends one page request through the code's own request handler, as the page's
-        /// window.external.callFromScript does, and returns the reply's OutputData.
+        /// Sends one page request through the code's own request handler, off the test's thread as
+        /// the page's window.external.callFromScript does, while the test's thread pumps messages
+        /// as the form's thread would, and returns the reply's OutputData.
         /// </summary>
         public static string Request(UXBrowserRehosted Control, InputDataModel Input)
         {
             string CallbackIndex = "", CallbackMethod = "";
-            return new ModelProcessor(new ScriptingInterface(Control)).callFromScriptHandler(Input, ref CallbackIndex, ref CallbackMethod);
+            var Reply = System.Threading.Tasks.Task.Run(() => new ModelProcessor(new ScriptingInterface(Control)).callFromScriptHandler(Input, ref CallbackIndex, ref CallbackMethod));
+            while (!Reply.IsCompleted)
+                System.Windows.Forms.Application.DoEvents();
+            return Reply.Result;
         }
 
         /// <summary>
