@@ -109,6 +109,7 @@ var sysproInterop = (function () {
 
     function fillField(element, node) {
         if (node === null || node === undefined) { return; }
+        if (element.className.indexOf('ux-listview') >= 0) { fillList(element.querySelector('.ux-list'), node.Value !== undefined ? node.Value : node); return; }
         if (typeof node !== 'object' || node instanceof Array) { node = { Value: node }; }
         var caption = element.querySelector('.ux-caption');
         var value = element.querySelector('.ux-value');
@@ -116,9 +117,7 @@ var sysproInterop = (function () {
         var icon = element.querySelector('.ux-icon');
         if (node.Caption !== undefined && caption) { caption.textContent = node.Caption; }
         if (node.Value !== undefined) {
-            if (element.className.indexOf('ux-listview') >= 0) {
-                fillList(element.querySelector('.ux-list'), node.Value);
-            } else if (element.className.indexOf('ux-sparkline') >= 0) {
+            if (element.className.indexOf('ux-sparkline') >= 0) {
                 fillSeries(element.querySelector('.ux-series'), String(node.Value));
             } else if (input) {
                 if (input.type === 'checkbox') { input.checked = node.Value === true || node.Value === 'true' || node.Value === 'Y'; } else { input.value = node.Value; }
@@ -135,9 +134,14 @@ var sysproInterop = (function () {
         if (node.IconColor && icon) { icon.style.color = node.IconColor; }
     }
 
-    function fillList(list, rows) {
+    /* A list's rows: an array, or the children of the bound node (an array child gives one row
+       an item, as Json.NET writes repeated XML elements). */
+    function fillList(list, node) {
+        var rows = [];
         list.innerHTML = '';
-        if (!(rows instanceof Array)) { rows = rows && typeof rows === 'object' ? [rows] : [rows]; }
+        if (node instanceof Array) { rows = node; } else if (node && typeof node === 'object') {
+            for (var child in node) { rows = rows.concat(node[child]); }
+        } else { rows = [node]; }
         each(rows, function (row) {
             var item = document.createElement('li');
             var parts = [];

@@ -50,6 +50,7 @@ test('bindDataTo fills the bound fields and asks for the cards and tiles', async
     assert.strictEqual(page.field('SOPop.OrderNo').querySelector('.ux-value').style.color, 'rgb(0, 128, 0)');
     assert.strictEqual(page.field('SOPop.Quantity').querySelector('.ux-input').value, '12');
     assert.strictEqual(page.field('SOPop.Sales').querySelectorAll('.ux-bar').length, 3);
+    assert.deepStrictEqual(Array.from(page.field('SOPop.Lines').querySelectorAll('li'), (li) => li.textContent), ['Bicycle x 2', 'Helmet x 1']);
 
     const card = page.sent.find((r) => r.Operation === 'queryForCard');
     assert.deepStrictEqual([card.FinalParameter, card.KeyFieldValue], ['CUSTOMER', '"0000001"']);
