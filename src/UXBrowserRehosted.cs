@@ -1212,7 +1212,7 @@ namespace BrateVia
             wbRehostedMain.Navigate(new Uri(Parameter2));
         }
 
-        internal String UpdateVisualBuilderLayout(string Parameter1, string Parameter2)
+        public String UpdateVisualBuilderLayout(string Parameter1, string Parameter2)
         {
             SerializationHelper HelperMethod = new SerializationHelper();
             MainLayout ModelOut = GetMainLayoutModel();

@@ -61,6 +61,22 @@ namespace BrateVia.Tests
                 return Log.ToString().Split('\n').LastOrDefault(l => l.Contains(Part));
         }
 
+        /// <summary>
+        /// Runs a call into the page, which in silent mode posts its script and waits; answers it
+        /// as the web page does and returns the script that was posted.
+        /// </summary>
+        static string Answered(Func<string> Call, string Result)
+        {
+            Func<string[]> Scripts = () => { lock (Log) return Log.ToString().Split('\n').Where(l => l.Contains("api/UXPushWeb/InvokeScript")).ToArray(); };
+            int Before = Scripts().Length;
+            var Running = Task.Run(Call);
+            string Script = WaitFor(() => Scripts().Length > Before ? Scripts().Last() : null);
+            Thread.Sleep(500);
+            Push("invocationCallback", Result, Regex.Match(Script, "CallbackId=([^ ]+)").Groups[1].Value);
+            Running.Wait();
+            return Script;
+        }
+
         static void Push(string Event, string Application, string KeyField)
         {
             Assert.Equal(1, Server.Broadcast(JObject.FromObject(new InputDataModel { Operation = "eventTrigged", AdditionalField1 = Event, Application = Application, KeyField = KeyField })));
@@ -88,13 +104,16 @@ namespace BrateVia.Tests
                 Push("fieldChange", "SOPop.Quantity", "7");
                 WaitFor(() => Callbacks.Contains("fieldChange|SOPop.Quantity|7") ? "yes" : null);
 
-                var Bind = Task.Run(() => Control.BindDataInFullXml(TestHost.Example("data.xml"), ""));
-                string Script = WaitFor(() => LogLine("api/UXPushWeb/InvokeScript"));
+                string Script = Answered(() => Control.BindDataInFullXml(TestHost.Example("data.xml"), ""), "bound");
                 Assert.Contains("sysproInterop.callFromSYSPRO(\\\"bindDataTo\\\"", Script);
                 Assert.Contains("000123", Script);
-                Thread.Sleep(500);
-                Push("invocationCallback", "bound", Regex.Match(Script, "CallbackId=([^ ]+)").Groups[1].Value);
-                Assert.Equal("bound", Bind.Result);
+                Script = Answered(() => Control.InvokeSYSPROScriptFunction("pageCallback", "out", "3"), "Done");
+                Assert.Contains("executeScript", Script);
+                Assert.Contains("pageCallback({\\\\\\\"OutputData\\\\\\\":\\\\\\\"out\\\\\\\",\\\\\\\"CallbackIndex\\\\\\\":\\\\\\\"3\\\\\\\"});", Script);
+
+                string Saved = Path.Combine(Path.GetTempPath(), "saved-layout-test.json");
+                Answered(() => Control.SaveVisualBuilderLayout(Saved, ""), "{\"Title\":\"Designed\",\"Columns\":[]}");
+                Assert.Equal("Designed", (string)JObject.Parse(File.ReadAllText(Saved))["Title"]);
 
                 var Popup = Task.Run(() => Control.ShowPopupDialog(File.ReadAllText(TestHost.Example("popup.json")), ""));
                 Assert.Contains("\\\"ActionName\\\":\\\"showPopupDialog\\\"", WaitFor(() => LogLine("RenderHtmlAndSend")));

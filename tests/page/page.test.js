@@ -11,9 +11,10 @@ const { JSDOM } = require('jsdom');
 const root = path.resolve(__dirname, '..', '..');
 const layoutPage = path.join(os.tmpdir(), 'page-test-layout.html');
 const designerPage = path.join(os.tmpdir(), 'page-test-designer.html');
+const iconPage = path.join(os.tmpdir(), 'page-test-icons.html');
 
 before(() => {
-    const commands = ['OpenQueryLayoutFull|examples/layout.json|' + layoutPage, 'OpenVisualBuilder||' + designerPage, 'quit', ''].join('\n');
+    const commands = ['OpenQueryLayoutFull|examples/layout.json|' + layoutPage, 'OpenVisualBuilder||' + designerPage, 'OpenIconSelection||' + iconPage, 'quit', ''].join('\n');
     execFileSync('mono', [path.join(root, 'examples/Host/bin/Debug/net48/Host.exe'), 'examples/settings.xml'], { cwd: root, input: commands });
 });
 
@@ -105,6 +106,27 @@ test('a popup button click sends the answer', async () => {
     assert.strictEqual(page.document.getElementById('ux-popupdialog'), null);
 });
 
+test('context menus from the host and the clipboard menu of the page send their commands', async () => {
+    const page = await open(layoutPage);
+    page.call('showContextMenu', JSON.stringify({ HtmlContent: '<ul class="ux-contextmenu"><li class="ux-menuitem" data-action="print">Print</li></ul>', LocationX: 10, LocationY: 20 }));
+    assert.strictEqual(page.document.getElementById('ux-contextmenu').style.left, '10px');
+    page.document.querySelector('[data-action="print"]').click();
+    page.document.body.dispatchEvent(new page.window.MouseEvent('contextmenu', { bubbles: true, clientX: 5, clientY: 5 }));
+    page.document.querySelector('[data-clipboard="copy"]').click();
+    assert.deepStrictEqual(page.sent.filter((r) => r.Operation === 'eventTrigged').map((r) => [r.AdditionalField1, r.Application]),
+        [['contextMenuItemClicked', 'print'], ['clipboardCommandCalled', 'copy']]);
+    assert.strictEqual(page.document.getElementById('ux-clipboardmenu'), null);
+});
+
+test('the icon page lists the icons and sends the one selected', async () => {
+    const page = await open(iconPage);
+    const icons = page.sent.find((r) => r.Operation === 'getIconsAvailable');
+    page.reply(icons, JSON.stringify([{ Name: 'icon-letter-a', Description: 'icon-letter a' }]));
+    page.document.querySelector('.ux-iconitem').click();
+    const selected = page.sent.find((r) => r.AdditionalField1 === 'iconSelected');
+    assert.deepStrictEqual([selected.Application, selected.KeyField], ['icon-letter-a', 'icon-letter a']);
+});
+
 test('replies are matched to their requests by CallbackIndex and errors are reported', async () => {
     const page = await open(layoutPage);
     page.call('bindDataTo', JSON.stringify({ ComponentName: 'page-content', DataIn: boundData }));
@@ -141,4 +163,11 @@ test('the designer returns its layout after a widget is added', async () => {
     assert.strictEqual(layout.Columns[1].Widgets[0].TypeName, 'DataWidget');
     assert.strictEqual(page.document.querySelector('#col-1 .ux-widget').textContent, 'Order number');
     assert.strictEqual(page.call('getUnsavedChanges', ''), 'true');
+
+    page.call('setVisualBuilderLayout', JSON.stringify([{ Index: 0, Widgets: [] }]));
+    assert.strictEqual(JSON.parse(page.call('getVisualBuilderLayout', '')).Columns.length, 1);
+    const column = page.sent[page.sent.length - 1];
+    assert.deepStrictEqual([column.Operation, column.KeyField], ['getHtmlFromModel', 'Column']);
+    page.reply(column, JSON.stringify('<div class="ux-column" id="col-0">replaced</div>'));
+    assert.strictEqual(page.document.getElementById('col-0').textContent, 'replaced');
 });
