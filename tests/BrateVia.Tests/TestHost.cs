@@ -46,7 +46,7 @@ namespace BrateVia.Tests
         {
             string CallbackIndex = "", CallbackMethod = "";
             var Reply = System.Threading.Tasks.Task.Run(() => new ModelProcessor(new ScriptingInterface(Control)).callFromScriptHandler(Input, ref CallbackIndex, ref CallbackMethod));
-            while (!Reply.IsCompleted)
+            while (!Reply.Wait(10))
                 System.Windows.Forms.Application.DoEvents();
             return Reply.Result;
         }
