@@ -164,14 +164,17 @@ var sysproInterop = (function () {
         });
     }
 
-    function bindData(json, scope) {
+    function bindData(json, scope, withPanels) {
         var model = parse(json);
         var holder = (model.ComponentName && document.getElementById(model.ComponentName)) || scope || document;
         var data = rootOf(model.DataIn);
         if (!data) { return; }
-        each(all('[data-fieldpath]', holder), function (element) {
+        function bindField(element) {
             if (attr(element, 'data-fieldpath')) { fillField(element, fieldNode(data, attr(element, 'data-fieldpath'))); }
-        });
+        }
+        each(all('[data-fieldpath]', holder), bindField);
+        // The screen's off-canvas panels stand beside page-content and take the same data.
+        if (withPanels) { each(all('.ux-offcanvas-holder [data-fieldpath]'), bindField); }
         if (data.SYSPROKeyData) {
             keyData = {};
             for (var name in data.SYSPROKeyData) { keyData[name] = valueOf(data.SYSPROKeyData[name]); }
@@ -364,7 +367,7 @@ var sysproInterop = (function () {
     /* Calls from the C# side: CallIntoHtml runs "sysproInterop.callFromSYSPRO(name, data);". */
     var handlers = {
         executeScript: function (script) { (0, eval)(script); },
-        bindDataTo: function (json) { bindData(json, document.getElementById('page-content')); },
+        bindDataTo: function (json) { bindData(json, document.getElementById('page-content'), true); },
         bindToolbar: function (json) { bindData(json, document.querySelector('.ux-toolbar')); },
         createGridList: fillGrid,
         refreshGridList: fillGrid,

@@ -40,7 +40,7 @@ async function open(file) {
 const boundData = JSON.stringify({ Fields: {
     SYSPROKeyData: { Customer: { Value: '0000001' } },
     SOPop: { OrderNo: { Value: '000123', Caption: 'Sales order', ValueColor: '#008000' }, Quantity: { Value: '12' }, Customer: { Value: '0000001' },
-             Sales: { Value: '3,8,5' }, Lines: { Line: ['Bicycle x 2', 'Helmet x 1'] } } } });
+             Sales: { Value: '3,8,5' }, Lines: { Line: ['Bicycle x 2', 'Helmet x 1'] }, Approver: { Value: 'Sam' } } } });
 
 test('bindDataTo fills the bound fields and asks for the cards and tiles', async () => {
     const page = await open(layoutPage);
@@ -52,6 +52,7 @@ test('bindDataTo fills the bound fields and asks for the cards and tiles', async
     assert.strictEqual(page.field('SOPop.Quantity').querySelector('.ux-input').value, '12');
     assert.strictEqual(page.field('SOPop.Sales').querySelectorAll('.ux-bar').length, 3);
     assert.deepStrictEqual(Array.from(page.field('SOPop.Lines').querySelectorAll('li'), (li) => li.textContent), ['Bicycle x 2', 'Helmet x 1']);
+    assert.strictEqual(page.field('SOPop.Approver').querySelector('.ux-value').textContent, 'Sam');
 
     const card = page.sent.find((r) => r.Operation === 'queryForCard');
     assert.deepStrictEqual([card.FinalParameter, card.KeyFieldValue], ['CUSTOMER', '"0000001"']);
