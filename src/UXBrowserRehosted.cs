@@ -55,8 +55,8 @@ namespace BrateVia
         public UXBrowserRehosted()
 
         {
-            // Added for every instance, so each new control adds one more handler to the
-            // AppDomain. This resolver only looks inside the ManagedAssemblies folder.
+            // Added for every instance and removed again in Dispose. This resolver only looks
+            // inside the ManagedAssemblies folder.
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(CurrentDomain_AssemblyResolve);
          
             InitializeComponent();
@@ -206,9 +206,14 @@ namespace BrateVia
                 {
                     string ExtraParameters = "";
                     // Templates and environment must be ready before rendering.
-                    // InitializeTemplates can itself switch SilentMode on, but the branch has
-                    // already been chosen by then.
+                    // InitializeTemplates can itself switch SilentMode on; the layout then goes
+                    // the silent way.
                     InitializeTemplates(LayoutFilename, ExtraParameters);
+                    if (SharedHelpers.SilentMode)
+                    {
+                        OpenQueryLayoutFull(ModelInRawFilePath, LayoutFilename);
+                        return;
+                    }
                     if (ModelIn == null)
                     {
                         ModelIn = HelperMethod.Deserialize<BrateVia.Models.MainLayout>(ModelInRaw);
@@ -277,6 +282,11 @@ namespace BrateVia
                 {
                     string ExtraParameters = "";
                     InitializeTemplates(LayoutFilename, ExtraParameters);
+                    if (SharedHelpers.SilentMode)
+                    {
+                        OpenVisualBuilder(ModelInRawFilePath, LayoutFilename);
+                        return;
+                    }
 
                     SerializationHelper HelperMethod = new SerializationHelper();
                     MainLayout ModelIn = null;
@@ -416,13 +426,10 @@ namespace BrateVia
         {
             try
             {
-                // Reset on every call, before the once-only block. It is only overwritten if the
-                // host reply has a WebAddress, so a later call without DirectCall returns it to
-                // this default.
-                SharedHelpers.FusionServiceAddress = "http://localhost/UXTools/";
-
                 if (!SharedHelpers.SYSPROInfoLoaded || DirectCall)
                 {
+                    // Kept unless the host reply has a WebAddress.
+                    SharedHelpers.FusionServiceAddress = "http://localhost/UXTools/";
                     SharedHelpers.HarmonyAddress = "http://localhost:82/api/";
                     SharedHelpers.SYSPROWCFServiceAddress = "net.tcp://localhost:20000/SYSPROWCFService/Soap";
                     SharedHelpers.SYSPROWCFRESTServiceAddress = "http://localhost:20001/SYSPROWCFService/Rest";
@@ -567,7 +574,7 @@ namespace BrateVia
                             SharedHelpers.SYSPROInfoLoaded = true;
                         if (SharedHelpers.SilentMode)
                         {
-                            System.IO.File.WriteAllText("c:\\temp\\SetEnvironmentParameters.xml", ParametersInGetSyspro);
+                            System.IO.File.WriteAllText(Path.Combine(Path.GetTempPath(), "SetEnvironmentParameters.xml"), ParametersInGetSyspro);
                             // A local scripting interface is created here because the constructor
                             // skipped it in silent mode. Push events arriving from the session
                             // service reach the host through this instance's callback.
@@ -939,15 +946,16 @@ namespace BrateVia
 
 
             // Silent mode blocks this thread on a fresh event until PopupDialogButtonClicked sets
-            // it. The previous event is disposed first, so only one popup wait can be pending at a
-            // time.
+            // it, unless the answer arrived before the event was made. The previous event is
+            // disposed first, so only one popup wait can be pending at a time.
             if (SharedHelpers.SilentMode)
             {
                 if (threadHolder != null)
                     threadHolder.Dispose();
 
                 threadHolder = new ManualResetEvent(false);
-                threadHolder.WaitOne();
+                if (PopupModelClicked == null)
+                    threadHolder.WaitOne();
             }
             else
             {
@@ -1183,14 +1191,13 @@ namespace BrateVia
             else
             {
                 HarmonyCommunication harmComms = new HarmonyCommunication(this.majorint);
-                // Values are joined without URL encoding. Alias, FollowField and Context are
-                // always empty here.
-                string strUrlParameters = "Alias=" + Alias;
-                strUrlParameters += "&KeyTable=" + KeyTable;
-                strUrlParameters += "&KeyColumn=" + KeyField;
-                strUrlParameters += "&KeyValue=" + KeyValue;
-                strUrlParameters += "&FollowField=" + FollowField;
-                strUrlParameters += "&Context=" + Context;
+                // Values are URL encoded. Alias, FollowField and Context are always empty here.
+                string strUrlParameters = "Alias=" + Uri.EscapeDataString(Alias);
+                strUrlParameters += "&KeyTable=" + Uri.EscapeDataString(KeyTable);
+                strUrlParameters += "&KeyColumn=" + Uri.EscapeDataString(KeyField);
+                strUrlParameters += "&KeyValue=" + Uri.EscapeDataString(KeyValue);
+                strUrlParameters += "&FollowField=" + Uri.EscapeDataString(FollowField);
+                strUrlParameters += "&Context=" + Uri.EscapeDataString(Context);
                 Task<String> result = Task.Run(async () => await harmComms.CallServiceGet("Follow/" + Parameter1, strUrlParameters));
                 result.Wait();
                 output = result.Result;
@@ -1389,9 +1396,7 @@ namespace BrateVia
                 {
                     DecodedOutput = System.Net.WebUtility.HtmlDecode(DecodedOutput);
                 }
-                // The raw value is sent here. DecodedOutput is computed but not used in
-                // Parameters.
-                String Parameters = KeyField + ";" + KeyFieldValue;
+                String Parameters = KeyField + ";" + DecodedOutput;
                 if (!CallIntoHost(ref CommandString, ref Parameters))
                 {
                     BrateVia.Helpers.LogHelper.HandleUnexpectedError(CommandString + ": " + Parameters, "OpenLinkIgnored", false);
@@ -1862,6 +1867,7 @@ namespace BrateVia
             }
             // Removed so silent-mode callbacks stop targeting a disposed control.
             CachedBrowser.Remove((UXBrowserRehosted)this);
+            AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
             base.Dispose(disposing);
         }
 

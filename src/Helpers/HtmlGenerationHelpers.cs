@@ -78,11 +78,13 @@ namespace BrateVia.Helpers
                         {
                             if (resourceName.StartsWith("BrateVia.Views."))
                             {
-                                var reader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName));
-                                var aTemplateKey = new NameOnlyTemplateKey(resourceName.Substring("BrateVia.Views.".Length, resourceName.LastIndexOf(".") - "BrateVia.Views.".Length), ResolveType.Global, null);
-                                var aTemplateSource = new LoadedTemplateSource(reader.ReadToEnd(), null);
-                                Engine.Razor.AddTemplate(aTemplateKey, aTemplateSource);
-                                Engine.Razor.Compile(aTemplateKey);
+                                using (var reader = new StreamReader(Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName)))
+                                {
+                                    var aTemplateKey = new NameOnlyTemplateKey(resourceName.Substring("BrateVia.Views.".Length, resourceName.LastIndexOf(".") - "BrateVia.Views.".Length), ResolveType.Global, null);
+                                    var aTemplateSource = new LoadedTemplateSource(reader.ReadToEnd(), null);
+                                    Engine.Razor.AddTemplate(aTemplateKey, aTemplateSource);
+                                    Engine.Razor.Compile(aTemplateKey);
+                                }
                             }
                         }
                         catch (Exception aEx)

@@ -29,9 +29,8 @@ namespace BrateVia.Helpers
                         LogPath = (Path.GetTempPath() + "SYSPROWebViewLog.txt");
                     }
 
-                    // Each call appends one line; the "hh" pattern is a 12-hour clock with no
-                    // AM/PM marker, so 01:00 and 13:00 both print as 01.
-                    File.AppendAllLines(LogPath, new List<String>() { DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.ffffzzz") + "   MESSAGE   " + Message });
+                    // Each call appends one line, stamped on a 24-hour clock.
+                    File.AppendAllLines(LogPath, new List<String>() { DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffffzzz") + "   MESSAGE   " + Message });
                 }
             }
             catch (Exception ne)
@@ -63,7 +62,7 @@ namespace BrateVia.Helpers
 
                         // ERROR lines carry the Container name between the tag and the message
                         // text.
-                        File.AppendAllLines(LogPath, new List<String>() { DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss.ffffzzz") + "   ERROR      " + Container + "   " + MessageFromError });                         
+                        File.AppendAllLines(LogPath, new List<String>() { DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss.ffffzzz") + "   ERROR      " + Container + "   " + MessageFromError });                         
                     }
                     catch (Exception ne)
                     {

@@ -91,7 +91,7 @@ namespace BrateVia.Interop
             FusionServiceClient.SessionId = _SessionId;
             // The session id must be stored before this call, because GetClient reads the static
             // SessionId for the header.
-            string returnvalue = await this.CallServiceGet("api/UXPushWeb/InitializeSession", "SessionId=" + FusionServiceClient.SessionId + "&ConnectionId=" + ConnectionId + "&SYSPROXml=" + SYSPROXml);
+            string returnvalue = await this.CallServiceGet("api/UXPushWeb/InitializeSession", "SessionId=" + Uri.EscapeDataString(FusionServiceClient.SessionId) + "&ConnectionId=" + Uri.EscapeDataString(ConnectionId) + "&SYSPROXml=" + Uri.EscapeDataString(SYSPROXml));
             return returnvalue;
         }
 
@@ -102,12 +102,11 @@ namespace BrateVia.Interop
         public async Task<string> InvokeScriptOnClient(string RawScript)
         {
             string CallbackId = Guid.NewGuid().ToString();
-            await this.CallServicePost("api/UXPushWeb/InvokeScript", RawScript, CallbackId);
-            // The callback is registered only after the post completes, so a reply that arrives
-            // before this line finds no entry under CallbackId.
+            // The callback is registered and the event reset before the post, so a reply that
+            // arrives before the post returns is kept, and an earlier call's reply is not.
             FusionServiceClient.CallbackHolders.Add(CallbackId, this);
-            // The event is manual reset and is never reset, so after the first reply any later
-            // call on the same instance returns at once with the previous value.
+            threadHolder.Reset();
+            await this.CallServicePost("api/UXPushWeb/InvokeScript", RawScript, CallbackId);
             threadHolder.WaitOne();
             FusionServiceClient.CallbackHolders.Remove(CallbackId);
 

@@ -109,8 +109,8 @@ namespace BrateVia.Interop
         }
 
         /// <summary>
-        /// Stores whatever body the service returns as the session id, without checking the status
-        /// code, and passes it to the host.
+        /// Stores the body the service returns as the session id and passes it to the host; an
+        /// error status is thrown instead.
         /// </summary>
         public async Task CreateSession()
         {
@@ -129,6 +129,10 @@ namespace BrateVia.Interop
                 // inside the hand-built object.
                 var content = new StringContent(@"{ ""XmlIn"": " + serialIn.Serialize(XmlIn) + " }", Encoding.UTF8, "application/json");
                 HttpResponseMessage OutputData = await thisClient.PostAsync(new Uri("Session/Create", UriKind.Relative), content);
+                if (!(OutputData.IsSuccessStatusCode))
+                {
+                    throw await CreateExceptionFromResponseErrors(OutputData);
+                }
 
                 this.SessionId =  await OutputData.Content.ReadAsStringAsync();
                 HtmlInterop.SetHarmonySession(this.SessionId);
@@ -182,14 +186,13 @@ namespace BrateVia.Interop
                     {
                         SYSPROCommunication sysClient = new SYSPROCommunication();
 
-                        // CreateSession is not awaited, so HarmonyInitialized is set before the
-                        // session exists, and errors thrown inside it never reach this catch.
-                        CreateSession();
+                        CreateSession().Wait();
                         HarmonyInitialized = true;
                     }
                     catch (Exception Ex)
                     {
-                        throw Ex;
+                        // This runs on a thread of its own, where a rethrown error would end the host.
+                        LogHelper.HandleUnexpectedError(Ex.GetBaseException().Message, "HarmonyInitialize", false);
                     }
                 }
             );

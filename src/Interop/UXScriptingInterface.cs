@@ -47,19 +47,27 @@ namespace BrateVia.Interop
 
         private void callFromScriptHandler(object InputBlobObject)
         {
-            SerializationHelper sh = new SerializationHelper();
+            try
+            {
+                SerializationHelper sh = new SerializationHelper();
 
-            string InputBlobStr = (string)InputBlobObject;
+                string InputBlobStr = (string)InputBlobObject;
 
-            InputDataModel input = sh.Deserialize<InputDataModel>(InputBlobStr);
+                InputDataModel input = sh.Deserialize<InputDataModel>(InputBlobStr);
 
-            ModelProcessor mp = new ModelProcessor(this);
+                ModelProcessor mp = new ModelProcessor(this);
 
-            string sOutput = string.Empty;
-            string sScriptName = string.Empty;
-            string output = mp.callFromScriptHandler(input, ref sOutput, ref sScriptName);
+                string sOutput = string.Empty;
+                string sScriptName = string.Empty;
+                string output = mp.callFromScriptHandler(input, ref sOutput, ref sScriptName);
 
-            owner.InvokeSYSPROScriptFunction(sScriptName, output, sOutput);
+                owner.InvokeSYSPROScriptFunction(sScriptName, output, sOutput);
+            }
+            catch (Exception ex)
+            {
+                // This runs on a thread of its own, where an unhandled error would end the host.
+                LogHelper.HandleUnexpectedError(ex.Message, "callFromScript", false);
+            }
         }
 
 
@@ -381,7 +389,7 @@ namespace BrateVia.Interop
                     {
                         //Extract the XML for the requested BO
                         XDocument xDoc = XDocument.Parse(XmlIn);
-                        if (xDoc.Root.Element(BOName) != null && xDoc.Root.Element(BOName).Elements().First() != null)
+                        if (xDoc.Root.Element(BOName) != null && xDoc.Root.Element(BOName).Elements().FirstOrDefault() != null)
                         {
                             string sXmlIn = xDoc.Root.Element(BOName).Elements().First().ToString();
 
@@ -645,7 +653,7 @@ namespace BrateVia.Interop
 
                 if (xmlThisElement.Element(imageCol) != null)
                 {
-                    imageForTile = SharedHelpers.SYSPROWCFRESTServiceAddress + "/ImageThumbnail?FileName=" + xmlThisElement.Element(imageCol).Value + "&Width=48&Height=48";
+                    imageForTile = SharedHelpers.SYSPROWCFRESTServiceAddress + "/ImageThumbnail?FileName=" + Uri.EscapeDataString(xmlThisElement.Element(imageCol).Value) + "&Width=48&Height=48";
                 }
 
                 var cModel = new BrateVia.Models.Other.PredictiveSearchModel();

@@ -132,6 +132,7 @@ namespace BrateVia.Models
 
         public StaticElement()
         {
+            TypeName = "StaticElement";
         }
     }
 

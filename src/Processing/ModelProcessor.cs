@@ -16,6 +16,7 @@ namespace BrateVia.Processing
     public class ModelProcessor
     {
         private IUXHtmlProcessor HtmlInterop;
+        private static readonly string[] OpenFileTypes = { ".bmp", ".jpg", ".gif", ".jpeg", ".png", ".pdf", ".docx", ".doc", ".xlsx", ".xls" };
 
         public ModelProcessor(IUXHtmlProcessor HtmlInterop)
         {
@@ -196,10 +197,10 @@ namespace BrateVia.Processing
                     }
 
                     
-                    cardContent = cardContent.Replace("{keyfieldvalue}", inputData.KeyFieldValue);
-                    cardContent = cardContent.Replace("{additionalvalue1}", inputData.AdditionalField1);
-                    cardContent = cardContent.Replace("{additionalvalue2}", inputData.AdditionalField2);
-                    cardContent = cardContent.Replace("{additionalvalue3}", inputData.AdditionalField3);
+                    cardContent = cardContent.Replace("{keyfieldvalue}", System.Security.SecurityElement.Escape(inputData.KeyFieldValue));
+                    cardContent = cardContent.Replace("{additionalvalue1}", System.Security.SecurityElement.Escape(inputData.AdditionalField1));
+                    cardContent = cardContent.Replace("{additionalvalue2}", System.Security.SecurityElement.Escape(inputData.AdditionalField2));
+                    cardContent = cardContent.Replace("{additionalvalue3}", System.Security.SecurityElement.Escape(inputData.AdditionalField3));
                     Console.WriteLine("queryForCard - 3");
                     var sHelper2 = new Serialization.SerializationHelper();
                     var metadataParsed = sHelper2.Deserialize<CardMetadataModel>(metadata);
@@ -374,6 +375,12 @@ namespace BrateVia.Processing
                     }else
                     {
                         sFileName = Guid.NewGuid().ToString();
+                    }
+
+                    // Only the image and document types that the file dialogs offer are opened.
+                    if (!OpenFileTypes.Contains(System.IO.Path.GetExtension(sFileName).ToLowerInvariant()))
+                    {
+                        throw new Exception("The file type given for open file is not allowed.");
                     }
 
                     // Create bytes array from the given URL

@@ -100,7 +100,8 @@ namespace BrateVia.Serialization
 
         public XDocument ParseXmlIn(string RawXml)
         {
-            RawXml = RawXml.Replace("&", "&amp;");
+            // Escapes the bare ampersands only; entities that are already escaped are kept.
+            RawXml = System.Text.RegularExpressions.Regex.Replace(RawXml, "&(?!(amp|lt|gt|quot|apos|#[0-9]+|#x[0-9A-Fa-f]+);)", "&amp;");
             return XDocument.Parse(RawXml);
         }
 
@@ -181,7 +182,7 @@ namespace BrateVia.Serialization
                 foreach (XElement element in XmlDoc.Descendants("Image"))
                 {
                     // convert the image1 node to the compname/GetImage?FileName=imagename
-                    element.Value = Helpers.SharedHelpers.SYSPROWCFRESTServiceAddress + "/GetImage?FileName=" + element.Value;
+                    element.Value = Helpers.SharedHelpers.SYSPROWCFRESTServiceAddress + "/GetImage?FileName=" + Uri.EscapeDataString(element.Value);
                 }
             }
 
@@ -193,7 +194,7 @@ namespace BrateVia.Serialization
                     if (element.Parent != null && element.Parent.Element("Value") != null)
                     {
                          
-                        element.Parent.Element("Value").Value = Helpers.SharedHelpers.SYSPROWCFRESTServiceAddress + "/GetImage?FileName=" + element.Parent.Element("Value").Value;
+                        element.Parent.Element("Value").Value = Helpers.SharedHelpers.SYSPROWCFRESTServiceAddress + "/GetImage?FileName=" + Uri.EscapeDataString(element.Parent.Element("Value").Value);
                     }
                 }
 
@@ -289,7 +290,7 @@ namespace BrateVia.Serialization
                 {
 
                     var category = element.Element("Category").Value;
-                    category = category.Replace(" ", "_");
+                    category = System.Xml.XmlConvert.EncodeLocalName(category.Replace(" ", "_"));
 
                     element.Remove();
 
@@ -332,7 +333,7 @@ namespace BrateVia.Serialization
                     foreach (var tile in tiles)
                     {
                         var sCaption = tile.Element("Category").Value;
-                        sCaption = System.Text.RegularExpressions.Regex.Replace(sCaption, "[^A-Za-z0-9]", "_");
+                        sCaption = System.Xml.XmlConvert.EncodeLocalName(System.Text.RegularExpressions.Regex.Replace(sCaption, "[^A-Za-z0-9]", "_"));
                         tile.Remove();
 
                         if (element.Element(sCaption) == null)

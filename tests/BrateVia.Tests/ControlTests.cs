@@ -208,6 +208,8 @@ namespace BrateVia.Tests
             Reply = new Processing.ModelProcessor(new ScriptingInterface(Control)).callFromScriptHandler(new InputDataModel { Operation = "openFile", CallbackIndex = "8" }, ref Index, ref Method);
             Assert.Equal("The url given for open file cannot be blank.", (string)JObject.Parse(Reply)["ErrorMessage"]);
             Assert.Equal("8", Index);
+            Reply = new Processing.ModelProcessor(new ScriptingInterface(Control)).callFromScriptHandler(new InputDataModel { Operation = "openFile", Application = "http://localhost:1/setup.exe", KeyField = "setup.exe" }, ref Index, ref Method);
+            Assert.Equal("The file type given for open file is not allowed.", (string)JObject.Parse(Reply)["ErrorMessage"]);
         }
 
         [Fact]

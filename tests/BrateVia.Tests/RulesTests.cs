@@ -17,11 +17,12 @@ namespace BrateVia.Tests
         {
             SharedHelpers.SYSPROWCFRESTServiceAddress = "http://localhost:20001/Rest";
             var Json = JObject.Parse(new SerializationHelper().ConvertXmlToJSON(
-                "<Fields><SOPop><Photo><Value>a.png</Value><DataType>I</DataType></Photo><Total><Value>5 & 6</Value><ValueColor>255000000</ValueColor><IconColor>12</IconColor></Total></SOPop><Image>b.png</Image></Fields>",
+                "<Fields><SOPop><Photo><Value>a.png</Value><DataType>I</DataType></Photo><Total><Value>5 & 6</Value><ValueColor>255000000</ValueColor><IconColor>12</IconColor></Total><Name><Value>Bikes &amp; Co &lt;UK&gt;</Value></Name></SOPop><Image>b.png</Image></Fields>",
                 true, true, false));
 
             Assert.Equal("http://localhost:20001/Rest/GetImage?FileName=a.png", (string)Json["Fields"]["SOPop"]["Photo"]["Value"]);
             Assert.Equal("5 & 6", (string)Json["Fields"]["SOPop"]["Total"]["Value"]);
+            Assert.Equal("Bikes & Co <UK>", (string)Json["Fields"]["SOPop"]["Name"]["Value"]);
             Assert.Equal("#FF0000", (string)Json["Fields"]["SOPop"]["Total"]["ValueColor"]);
             Assert.Equal("12", (string)Json["Fields"]["SOPop"]["Total"]["IconColor"]);
             Assert.Equal("http://localhost:20001/Rest/GetImage?FileName=b.png", (string)Json["Fields"]["Image"]);
@@ -30,13 +31,15 @@ namespace BrateVia.Tests
         [Fact]
         public void AvailableFieldsAreCategorisedLeavingKeyDataAlone()
         {
-            var Json = JObject.Parse(new SerializationHelper().ConvertXmlToJSONAndCategorize(System.IO.File.ReadAllText(TestHost.Example("fields.xml"))));
+            var Json = JObject.Parse(new SerializationHelper().ConvertXmlToJSONAndCategorize(System.IO.File.ReadAllText(TestHost.Example("fields.xml"))
+                .Replace("</Fields>", "<Field><FieldPath>SOPop.Credit</FieldPath><Category>Returns/Credits</Category></Field></Fields>")));
 
             Assert.Equal("SOPop.Quantity", (string)Json["Fields"]["EntryFields"]["Order"]["Field"]["FieldPath"]);
             Assert.Equal("SOPop.OrderNo", (string)Json["Fields"]["DisplayFields"]["Order"]["Field"]["FieldPath"]);
             Assert.Equal("SOPop.Customer", (string)Json["Fields"]["DisplayFields"]["Customer_details"]["Field"]["FieldPath"]);
             Assert.Equal("0000001", (string)Json["Fields"]["SYSPROKeyData"]["Customer"]);
             Assert.Equal("ORDER_VALUE", (string)Json["Fields"]["TilesAvailable"]["Sales_orders"]["Tile"]["Name"]);
+            Assert.Equal("SOPop.Credit", (string)Json["Fields"]["DisplayFields"]["Returns/Credits"]["Field"]["FieldPath"]);
         }
 
         [Fact]
@@ -45,6 +48,7 @@ namespace BrateVia.Tests
             var Helper = new SerializationHelper();
             Assert.IsType<EntryDataWidget>(Helper.Deserialize<Widget>("{ 'TypeName': 'EntryDataWidget', 'EntryType': 2 }"));
             Assert.IsType<Widget>(Helper.Deserialize<Widget>("{ 'TypeName': 'NoSuchWidget', 'Title': 'x' }"));
+            Assert.IsType<StaticElement>(Helper.Deserialize<Widget>(Helper.Serialize(new StaticElement())));
 
             var Column = Helper.Deserialize<Column>("{ 'Index': 2, 'Alignment': 1, 'ResponsiveStyle': 4, 'Widgets': [ { 'TypeName': 'Tile', 'TileType': 'T' }, { 'TypeName': 'ToolbarDropdown', 'Title': 'D', 'Widgets': [ { 'TypeName': 'ToolbarWidget', 'FieldName': 'Toolbar.A' } ] } ] }");
             Assert.Equal(2, Column.Index);

@@ -21,7 +21,7 @@ namespace BrateVia.Tests
     /// </summary>
     public class ServiceTests
     {
-        static readonly StringWriter Log = new StringWriter();
+        static readonly HookedLog Log = new HookedLog();
         static readonly StandInServer Server = new StandInServer { Log = Log };
         static readonly string Address = StartServer();
 
@@ -77,6 +77,25 @@ namespace BrateVia.Tests
             return Script;
         }
 
+        /// <summary>
+        /// Runs Call while Answer, given the line of the request that Part names, answers as the web
+        /// page does before the stand-in has replied to that request; returns Call's result.
+        /// </summary>
+        static string AnsweredEarly(Func<string> Call, string Part, Action<string> Answer)
+        {
+            Log.OnLine = Line => { if (Line.Contains(Part)) { Answer(Line); Thread.Sleep(500); } };
+            try
+            {
+                var Running = Task.Run(Call);
+                Assert.True(Running.Wait(10000));
+                return Running.Result;
+            }
+            finally
+            {
+                Log.OnLine = Line => { };
+            }
+        }
+
         static void Push(string Event, string Application, string KeyField)
         {
             Assert.Equal(1, Server.Broadcast(JObject.FromObject(new InputDataModel { Operation = "eventTrigged", AdditionalField1 = Event, Application = Application, KeyField = KeyField })));
@@ -86,14 +105,19 @@ namespace BrateVia.Tests
         public void SilentModeSendsScreensAndScriptsToThePushServiceAndTakesItsEvents()
         {
             var Callbacks = new List<string>();
-            var Control = TestHost.Create(Callbacks, Settings("settings-silent-test.xml", "<WebId Value=\"web-test\" /><WebAddress Value=\"" + Address + "UXTools/\" />"));
+            string Silent = Settings("settings-silent-test.xml", "<WebId Value=\"web-test\" /><WebAddress Value=\"" + Address + "UXTools/\" /><CompanyName Value=\"Bikes &amp; Co #1\" />");
+            var Control = TestHost.Create(Callbacks, Silent);
             try
             {
                 Control.InitializeTemplatesAsync("", "");
                 Assert.True(SharedHelpers.SilentMode);
                 string Connect = LogLine("/UXTools/signalr/hubs/signalr/connect?");
                 string Token = Regex.Match(Connect, "connectionToken=([^& ]+)").Groups[1].Value;
-                Assert.Contains("/UXTools/api/UXPushWeb/InitializeSession?SessionId=web-test&ConnectionId=" + Token + "&SYSPROXml=", WaitFor(() => LogLine("InitializeSession")));
+                string Session = WaitFor(() => LogLine("InitializeSession"));
+                Assert.Contains("/UXTools/api/UXPushWeb/InitializeSession?SessionId=web-test&ConnectionId=" + Token + "&SYSPROXml=", Session);
+                Assert.Equal(File.ReadAllText(Silent), Uri.UnescapeDataString(Regex.Match(Session, "&SYSPROXml=([^& ]*)").Groups[1].Value));
+                Control.InitializeTemplates("", "");
+                Assert.Equal(Address + "UXTools/", SharedHelpers.FusionServiceAddress);
 
                 Control.OpenQueryLayoutFull(TestHost.Example("layout.json"), "");
                 string Screen = LogLine("InitializeHtmlForScreen");
@@ -110,6 +134,8 @@ namespace BrateVia.Tests
                 Script = Answered(() => Control.InvokeSYSPROScriptFunction("pageCallback", "out", "3"), "Done");
                 Assert.Contains("executeScript", Script);
                 Assert.Contains("pageCallback({\\\\\\\"OutputData\\\\\\\":\\\\\\\"out\\\\\\\",\\\\\\\"CallbackIndex\\\\\\\":\\\\\\\"3\\\\\\\"});", Script);
+                Assert.Equal("early", AnsweredEarly(() => Control.SetFocus("SOPop.Quantity", ""), "api/UXPushWeb/InvokeScript",
+                    Line => Push("invocationCallback", "early", Regex.Match(Line, "CallbackId=([^ ]+)").Groups[1].Value)));
 
                 string Saved = Path.Combine(Path.GetTempPath(), "saved-layout-test.json");
                 Answered(() => Control.SaveVisualBuilderLayout(Saved, ""), "{\"Title\":\"Designed\",\"Columns\":[]}");
@@ -120,6 +146,18 @@ namespace BrateVia.Tests
                 Thread.Sleep(500);
                 Push("popupDialogButtonClicked", "{\"ButtonIdClicked\":\"yes\",\"OptionIdSelected\":\"hold\",\"CheckBoxChecked\":true}", "");
                 Assert.Equal("{\"ButtonIdClicked\":\"yes\",\"OptionIdSelected\":\"hold\",\"CheckBoxChecked\":true}", Popup.Result);
+                Assert.Contains("\"ButtonIdClicked\":\"no\"", AnsweredEarly(() => Control.ShowPopupDialog(File.ReadAllText(TestHost.Example("popup.json")), ""), "RenderHtmlAndSend",
+                    Line => Push("popupDialogButtonClicked", "{\"ButtonIdClicked\":\"no\"}", "")));
+
+                // A first screen opened before any start-up: the host's settings switch to silent mode on the way.
+                SharedHelpers.SilentMode = false;
+                SharedHelpers.SYSPROInfoLoaded = false;
+                string FirstSettings = Silent.Replace("silent-test", "silent-first-test");
+                File.WriteAllText(FirstSettings, File.ReadAllText(Silent).Replace("\"True\"", "\"False\""));
+                Func<int> Screens = () => { lock (Log) return Log.ToString().Split('\n').Count(l => l.Contains("InitializeHtmlForScreen")); };
+                int Before = Screens();
+                TestHost.Create(null, FirstSettings).OpenQueryLayoutFull(TestHost.Example("layout.json"), Path.Combine(Path.GetTempPath(), "silent-first-test.html"));
+                Assert.Equal(Before + 1, Screens());
             }
             finally
             {
@@ -160,6 +198,20 @@ namespace BrateVia.Tests
                 SharedHelpers.HarmonyEnabled = false;
                 SharedHelpers.SYSPROInfoLoaded = false;
             }
+        }
+    }
+
+    /// <summary>
+    /// The stand-in's log; OnLine sees each request's line before the stand-in replies to it.
+    /// </summary>
+    public class HookedLog : StringWriter
+    {
+        public Action<string> OnLine = Line => { };
+
+        public override void WriteLine(string Line)
+        {
+            base.WriteLine(Line);
+            OnLine(Line);
         }
     }
 }
