@@ -44,7 +44,7 @@ namespace BrateVia
         static BrateVia.Models.Other.PopupDialogOutputModel PopupModelClicked = null;
 
         private BrateVia.Models.MainLayout LayoutModelLoaded;
-        private Interop.ScriptingInterface majorint = null;
+        private Interop.ScriptingInterface scriptingInterface = null;
         private int MouseDownX = 0;
         private int MouseDownY = 0;
         private int bindcounter;
@@ -61,13 +61,13 @@ namespace BrateVia
          
             InitializeComponent();
 
-            // In silent mode no scripting bridge is attached to the browser. majorint stays null
-            // here and is only created later, locally, in SetEnvironmentParameters.
+            // In silent mode no scripting bridge is attached to the browser. scriptingInterface stays
+            // null here and is only created later, locally, in SetEnvironmentParameters.
             if (!SharedHelpers.SilentMode)
             {
-                majorint = new BrateVia.Interop.ScriptingInterface(this);
-                majorint.BrowserCallback += majorint_BrowserCallback;
-                wbRehostedMain.ObjectForScripting = majorint;
+                scriptingInterface = new BrateVia.Interop.ScriptingInterface(this);
+                scriptingInterface.BrowserCallback += scriptingInterface_BrowserCallback;
+                wbRehostedMain.ObjectForScripting = scriptingInterface;
                 wbRehostedMain.ScrollBarsEnabled = true;
                 wbRehostedMain.AllowWebBrowserDrop = false;
                 wbRehostedMain.IsWebBrowserContextMenuEnabled = false;
@@ -344,7 +344,7 @@ namespace BrateVia
             {
                 if (!SharedHelpers.SilentMode)
                 {
-                    BrateVia.Helpers.HtmlGenerationHelpers.InitializeTemplates(this.majorint);
+                    BrateVia.Helpers.HtmlGenerationHelpers.InitializeTemplates(this.scriptingInterface);
                 }
 
                 // Run between the two silent-mode checks. If it turns silent mode on, Harmony and
@@ -354,7 +354,7 @@ namespace BrateVia
                 if (!SharedHelpers.SilentMode)
                 {
                     //Initiailize Harmony Service in the background
-                    HarmonyCommunication hc = new HarmonyCommunication(this.majorint);
+                    HarmonyCommunication hc = new HarmonyCommunication(this.scriptingInterface);
                     hc.Initialize(false);
 
                     BrateVia.Helpers.TranslationHelper.LoadTranslation(SharedHelpers.SYSPROLanguage);
@@ -381,7 +381,7 @@ namespace BrateVia
                     {
                         try
                         {
-                            BrateVia.Helpers.HtmlGenerationHelpers.InitializeTemplates(this.majorint);
+                            BrateVia.Helpers.HtmlGenerationHelpers.InitializeTemplates(this.scriptingInterface);
                         }
                         catch (Exception ex)
                         {
@@ -401,7 +401,7 @@ namespace BrateVia
                 {
                     //Initiailize Harmony Service in the background
                     BrateVia.Helpers.TranslationHelper.LoadTranslation(SharedHelpers.SYSPROLanguage);
-                    HarmonyCommunication hc = new HarmonyCommunication(this.majorint);
+                    HarmonyCommunication hc = new HarmonyCommunication(this.scriptingInterface);
                     hc.Initialize(true);
                 }
             }
@@ -578,10 +578,10 @@ namespace BrateVia
                             // A local scripting interface is created here because the constructor
                             // skipped it in silent mode. Push events arriving from the session
                             // service reach the host through this instance's callback.
-                            ScriptingInterface majorint = new ScriptingInterface(this);
-                            majorint.BrowserCallback += majorint_BrowserCallback;
+                            ScriptingInterface scriptingInterface = new ScriptingInterface(this);
+                            scriptingInterface.BrowserCallback += scriptingInterface_BrowserCallback;
 
-                            PushHandlerClient Client = new PushHandlerClient(majorint, SharedHelpers.FusionSessionId);
+                            PushHandlerClient Client = new PushHandlerClient(scriptingInterface, SharedHelpers.FusionSessionId);
                             // The push subscription must exist before InitializeSession, because
                             // its connection id is sent so the service can push back to this
                             // client.
@@ -648,7 +648,7 @@ namespace BrateVia
         {
         }
 
-        void majorint_BrowserCallback(string Parameter1, string Parameter2)
+        void scriptingInterface_BrowserCallback(string Parameter1, string Parameter2)
         {
             CallIntoHost(ref Parameter1, ref Parameter2);
         }
@@ -1190,7 +1190,7 @@ namespace BrateVia
             }
             else
             {
-                HarmonyCommunication harmComms = new HarmonyCommunication(this.majorint);
+                HarmonyCommunication harmComms = new HarmonyCommunication(this.scriptingInterface);
                 // Values are URL encoded. Alias, FollowField and Context are always empty here.
                 string strUrlParameters = "Alias=" + Uri.EscapeDataString(Alias);
                 strUrlParameters += "&KeyTable=" + Uri.EscapeDataString(KeyTable);

@@ -13,12 +13,12 @@ namespace BrateVia.Interop
     {
         private HubConnection Connection;
         private IHubProxy SignalRProxy;
-        private ScriptingInterface majorint;
+        private ScriptingInterface scriptingInterface;
         private string sessionId;
 
         public PushHandlerClient(ScriptingInterface CurrentInterface, string SessionId)
         {
-            majorint = CurrentInterface;
+            scriptingInterface = CurrentInterface;
             sessionId = SessionId;
         }
 
@@ -44,7 +44,7 @@ namespace BrateVia.Interop
                     {
                         if (name == "EventTriggered")
                         {
-                            this.majorint.HandleEventTriggered(inputData);
+                            this.scriptingInterface.HandleEventTriggered(inputData);
                         }
                     });
                 });
