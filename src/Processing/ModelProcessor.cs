@@ -23,28 +23,24 @@ namespace BrateVia.Processing
             this.HtmlInterop = HtmlInterop;
         }
 
-        public string callFromScriptHandler(InputDataModel InputBlobObject, ref string CallbackIndex, ref string CallbackMethod)
+        public string callFromScriptHandler(InputDataModel inputData, ref string CallbackIndex, ref string CallbackMethod)
         {
             Serialization.SerializationHelper sh = new Serialization.SerializationHelper();
             try
             {
                 Console.WriteLine("callFromScriptHandler - 0");
-                var inputData = InputBlobObject;
 
                 CallbackIndex = inputData.CallbackIndex;
                 CallbackMethod = inputData.CallbackMethod;
 
                 if (inputData.Operation == "eventTrigged")
                 {
-                    var belmevel = new Interop.SYSPROCommunication();
                     HtmlInterop.HandleEventTriggered(inputData);
                     CallbackIndex = inputData.CallbackIndex;
                     return "{ \"Success\": \"true\"  }";
                 }
                 else if (inputData.Operation == "logMessage")
                 {
-                    var belmevel = new Interop.SYSPROCommunication();
-
                     HtmlInterop.LogMessage(inputData.AdditionalField1);
 
 
@@ -59,8 +55,8 @@ namespace BrateVia.Processing
                 }
                 else if (inputData.Operation == "performPredictiveSearch")
                 {
-                    var belmevel = new Interop.SYSPROCommunication();
-                    var resultList = belmevel.PerformPredictiveSearch(inputData.KeyField, inputData.KeyFieldValue);
+                    var sysClient = new Interop.SYSPROCommunication();
+                    var resultList = sysClient.PerformPredictiveSearch(inputData.KeyField, inputData.KeyFieldValue);
                     CallbackIndex = inputData.CallbackIndex;
                     return sh.Serialize(resultList);
                 }
@@ -68,99 +64,96 @@ namespace BrateVia.Processing
                 {
                     // This indicates rendering the HTML for either a Row, Widget or Toolbar.
                     string elementType = inputData.KeyField;
-                    /* Used only on widget and toolbar widgets, indicates whether we are 
-                     * in the toolbar or regular widgets.
-                     */
                     string modelIn = inputData.FinalParameter;
-                    string isToolbar = inputData.KeyFieldValue;
-                    string displayStyle = inputData.AdditionalField1;
-                    string borderStyle = inputData.AdditionalField2;
-                    string colSpanOld = inputData.AdditionalField3;
-                    string colSpanMD = inputData.AdditionalField4;
-                    var sHelper = new Serialization.SerializationHelper();
-                    bool isToolbarParsed = false;
+                    // Used only on widgets and off-canvas layouts: whether the HTML is a preview.
+                    string isPreview = inputData.KeyFieldValue;
+                    // A widget's sub type, or a row's parent layout widget.
+                    string subTypeOrParentWidget = inputData.AdditionalField1;
+                    string parentDisplayStyle = inputData.AdditionalField2;
+                    string borderStyle = inputData.AdditionalField3;
+                    string columnIndex = inputData.AdditionalField4;
+                    bool isPreviewParsed = false;
                     string htmlOut = string.Empty;
 
                     switch (elementType)
                     {
                         case "MainLayout":
-                            htmlOut = Helpers.HtmlGenerationHelpers.RenderQueryLayout(sHelper.Deserialize<MainLayout>(modelIn));
+                            htmlOut = Helpers.HtmlGenerationHelpers.RenderQueryLayout(sh.Deserialize<MainLayout>(modelIn));
                             break;
                         case "Row":
-                            var rowIn = sHelper.Deserialize<Row>(modelIn);
-                            LayoutWidget colSpan = null;
-                            if (!string.IsNullOrEmpty(displayStyle))
+                            var rowIn = sh.Deserialize<Row>(modelIn);
+                            LayoutWidget parentWidget = null;
+                            if (!string.IsNullOrEmpty(subTypeOrParentWidget))
                             {
-                                colSpan = sHelper.Deserialize<LayoutWidget>(displayStyle);
+                                parentWidget = sh.Deserialize<LayoutWidget>(subTypeOrParentWidget);
                             }
-                            htmlOut = Helpers.HtmlGenerationHelpers.RenderRow(rowIn, colSpan, true);
+                            htmlOut = Helpers.HtmlGenerationHelpers.RenderRow(rowIn, parentWidget, true);
                             break;
                         case "Widget":
-                            var widget = sHelper.Deserialize<Widget>(modelIn);
+                            var widget = sh.Deserialize<Widget>(modelIn);
                             Enums.DisplayStyles displayStyles = Enums.DisplayStyles.Inline;
                             Enums.Borders borders = Enums.Borders.None;
-                            int colspan = 1;
-                            if (!string.IsNullOrEmpty(displayStyle))
+                            int columnIndexParsed = 1;
+                            if (!string.IsNullOrEmpty(subTypeOrParentWidget))
                             {
-                                displayStyle = sHelper.Deserialize<string>(displayStyle);
+                                subTypeOrParentWidget = sh.Deserialize<string>(subTypeOrParentWidget);
+                            }
+                            if (!string.IsNullOrEmpty(parentDisplayStyle))
+                            {
+                                parentDisplayStyle = sh.Deserialize<string>(parentDisplayStyle);
+                                Enum.TryParse<Enums.DisplayStyles>(parentDisplayStyle, out displayStyles);
                             }
                             if (!string.IsNullOrEmpty(borderStyle))
                             {
-                                borderStyle = sHelper.Deserialize<string>(borderStyle);
-                                Enum.TryParse<Enums.DisplayStyles>(borderStyle, out displayStyles);
+                                borderStyle = sh.Deserialize<string>(borderStyle);
+                                Enum.TryParse<Enums.Borders>(borderStyle, out borders);
                             }
-                            if (!string.IsNullOrEmpty(colSpanOld))
+                            if (!string.IsNullOrEmpty(columnIndex))
                             {
-                                colSpanOld = sHelper.Deserialize<string>(colSpanOld);
-                                Enum.TryParse<Enums.Borders>(colSpanOld, out borders);
+                                columnIndex = sh.Deserialize<string>(columnIndex);
+                                int.TryParse(columnIndex, out columnIndexParsed);
                             }
-                            if (!string.IsNullOrEmpty(colSpanMD))
+                            if (!string.IsNullOrEmpty(isPreview))
                             {
-                                colSpanMD = sHelper.Deserialize<string>(colSpanMD);
-                                int.TryParse(colSpanMD, out colspan);
-                            }
-                            if (!string.IsNullOrEmpty(isToolbar))
-                            {
-                                isToolbarParsed = sHelper.Deserialize<bool>(isToolbar);
+                                isPreviewParsed = sh.Deserialize<bool>(isPreview);
                             }
 
-                            htmlOut = Helpers.HtmlGenerationHelpers.RenderWidget(widget, displayStyle, displayStyles, borders, true, colspan, "", isToolbarParsed);
+                            htmlOut = Helpers.HtmlGenerationHelpers.RenderWidget(widget, subTypeOrParentWidget, displayStyles, borders, true, columnIndexParsed, "", isPreviewParsed);
                             break;
                         case "ToolbarWidget":
-                            htmlOut = Helpers.HtmlGenerationHelpers.RenderToolbarWidget(sHelper.Deserialize<ToolbarWidget>(modelIn), null, true);
+                            htmlOut = Helpers.HtmlGenerationHelpers.RenderToolbarWidget(sh.Deserialize<ToolbarWidget>(modelIn), null, true);
                             break;
                         case "ToolbarDropdown":
-                            htmlOut = Helpers.HtmlGenerationHelpers.RenderToolbarDropdown(sHelper.Deserialize<ToolbarDropdown>(modelIn), true);
+                            htmlOut = Helpers.HtmlGenerationHelpers.RenderToolbarDropdown(sh.Deserialize<ToolbarDropdown>(modelIn), true);
                             break;
                         case "Toolbar":
-                            htmlOut = Helpers.HtmlGenerationHelpers.RenderToolbar(sHelper.Deserialize<Toolbar>(modelIn), true, false);
+                            htmlOut = Helpers.HtmlGenerationHelpers.RenderToolbar(sh.Deserialize<Toolbar>(modelIn), true, false);
                             break;
                         case "Column":
-                            htmlOut = Helpers.HtmlGenerationHelpers.RenderColumn(sHelper.Deserialize<Column>(modelIn), true);
+                            htmlOut = Helpers.HtmlGenerationHelpers.RenderColumn(sh.Deserialize<Column>(modelIn), true);
                             break;
                         case "OffCanvas":
-                            if (!string.IsNullOrEmpty(isToolbar))
+                            if (!string.IsNullOrEmpty(isPreview))
                             {
-                                isToolbarParsed = sHelper.Deserialize<bool>(isToolbar);
+                                isPreviewParsed = sh.Deserialize<bool>(isPreview);
                             }
                             // This is a special case because we need the OffCAnvas to initalize our Ux 
                             // to completely recreate the whole thing.
-                            htmlOut = Helpers.HtmlGenerationHelpers.RenderOffCanvas(sHelper.Deserialize<MainLayout>(modelIn), true, isToolbarParsed);
+                            htmlOut = Helpers.HtmlGenerationHelpers.RenderOffCanvas(sh.Deserialize<MainLayout>(modelIn), true, isPreviewParsed);
                             break;
                         case "CardLayout":
-                            htmlOut = Helpers.HtmlGenerationHelpers.RenderCardLayout(sHelper.Deserialize<Models.CardDesign.CardLayout>(modelIn), true);
+                            htmlOut = Helpers.HtmlGenerationHelpers.RenderCardLayout(sh.Deserialize<Models.CardDesign.CardLayout>(modelIn), true);
                             break;
                     }
 
 
                     CallbackIndex = inputData.CallbackIndex;
-                    return sHelper.Serialize(htmlOut);
+                    return sh.Serialize(htmlOut);
                 }
                 else if (inputData.Operation == "queryForCard")
                 {
                     Console.WriteLine("queryForCard - 0");
-                    var sh2 = new Serialization.SerializationHelper();
-                    var belmevel = new Interop.SYSPROCommunication();
+                    var sysClient = new Interop.SYSPROCommunication();
 
                     var cardContent = HtmlInterop.RetrieveSamplesFile(Helpers.SharedHelpers.SYSPROInstance, "UX_CARD_" + inputData.FinalParameter + ".xml");
 
@@ -179,21 +172,21 @@ namespace BrateVia.Processing
                     // Remove quotes to convert the object to a string. If the value is empty insert a single space.
                     if (!string.IsNullOrEmpty(inputData.KeyFieldValue))
                     {
-                        inputData.KeyFieldValue = sh2.Deserialize<string>(inputData.KeyFieldValue);
+                        inputData.KeyFieldValue = sh.Deserialize<string>(inputData.KeyFieldValue);
                     }
                     if (!string.IsNullOrEmpty(inputData.AdditionalField1))
                     {
-                        inputData.AdditionalField1 = sh2.Deserialize<string>(inputData.AdditionalField1);
+                        inputData.AdditionalField1 = sh.Deserialize<string>(inputData.AdditionalField1);
                     }
                     if (!string.IsNullOrEmpty(inputData.AdditionalField2))
                     {
-                        inputData.AdditionalField2 = sh2.Deserialize<string>(inputData.AdditionalField2);
+                        inputData.AdditionalField2 = sh.Deserialize<string>(inputData.AdditionalField2);
                         
                     }
                     Console.WriteLine("queryForCard - 2");
                     if (!string.IsNullOrEmpty(inputData.AdditionalField3))
                     {
-                        inputData.AdditionalField3 = sh2.Deserialize<string>(inputData.AdditionalField3);
+                        inputData.AdditionalField3 = sh.Deserialize<string>(inputData.AdditionalField3);
                     }
 
                     
@@ -202,22 +195,20 @@ namespace BrateVia.Processing
                     cardContent = cardContent.Replace("{additionalvalue2}", System.Security.SecurityElement.Escape(inputData.AdditionalField2));
                     cardContent = cardContent.Replace("{additionalvalue3}", System.Security.SecurityElement.Escape(inputData.AdditionalField3));
                     Console.WriteLine("queryForCard - 3");
-                    var sHelper2 = new Serialization.SerializationHelper();
-                    var metadataParsed = sHelper2.Deserialize<CardMetadataModel>(metadata);
+                    var metadataParsed = sh.Deserialize<CardMetadataModel>(metadata);
                     Console.WriteLine("queryForCard - 4");
                     string responseString = string.Empty;
                     if (metadataParsed.GetMultipleBOS().Count > 1)
                     {
-                        responseString = belmevel.CallBusinessObjectQueryJSON(metadataParsed.GetMultipleBOS(), cardContent);
+                        responseString = sysClient.CallBusinessObjectQueryJSON(metadataParsed.GetMultipleBOS(), cardContent);
                     }
                     else
                     {
-                        responseString = belmevel.CallBusinessObjectQueryJSON(metadataParsed.BusinessObject, cardContent);
+                        responseString = sysClient.CallBusinessObjectQueryJSON(metadataParsed.BusinessObject, cardContent);
 
                     }
                     Console.WriteLine("queryForCard - 5");
 
-                    CallbackIndex = inputData.CallbackMethod;
                     CallbackIndex = inputData.CallbackIndex;
                     Console.WriteLine("queryForCard - 99");
                     return responseString;
@@ -243,9 +234,8 @@ namespace BrateVia.Processing
                 else if (inputData.Operation == "queryForTiles")
                 {
                     Helpers.LogHelper.LogMessage("queryForTiles - 0");
-                    var sh2 = new Serialization.SerializationHelper();
-                    var belmevel = new Interop.SYSPROCommunication();
-                    var objectNameArray = sh2.Deserialize<List<string>>(inputData.Application);
+                    var sysClient = new Interop.SYSPROCommunication();
+                    var objectNameArray = sh.Deserialize<List<string>>(inputData.Application);
                     var metadataFieldName = inputData.KeyField;
 
                     string sKeyXml = string.Empty;
@@ -259,7 +249,7 @@ namespace BrateVia.Processing
                     // Get the raw dictionary of Key Fields from the model
                     if (!string.IsNullOrEmpty(inputData.KeyFieldValue) && inputData.KeyFieldValue != "\"\"")
                     {
-                        sKeyXml = sh2.ConvertJSONToXml(inputData.KeyFieldValue, "SYSPROKeyData");
+                        sKeyXml = sh.ConvertJSONToXml(inputData.KeyFieldValue, "SYSPROKeyData");
                     }
 
                     // Get the raw dictionary or filters to complete the query for the tiles.
@@ -268,16 +258,16 @@ namespace BrateVia.Processing
                         
                         Helpers.LogHelper.LogMessage("inputData.FinalParameter: " + inputData.FinalParameter);
                         Helpers.LogHelper.LogMessage("inputData.AdditionalField1: " + inputData.AdditionalField1);
-                        rawFilterValues = sh2.Deserialize<Dictionary<string, string>>(inputData.FinalParameter);
+                        rawFilterValues = sh.Deserialize<Dictionary<string, string>>(inputData.FinalParameter);
                                           
-                        metadataValues = sh2.Deserialize<Dictionary<string, string>>(inputData.AdditionalField1);
+                        metadataValues = sh.Deserialize<Dictionary<string, string>>(inputData.AdditionalField1);
                         // For each of the properties in the filters, XmlDoc will be the base node and the row key field will be the specific node.
                         foreach (KeyValuePair<string, string> kvp in rawFilterValues)
                         {
                             if (!string.IsNullOrEmpty(kvp.Value))
                             {
 
-                                XDocument xi = sh2.ConvertJSONToXElement(kvp.Value, "Parameters");
+                                XDocument xi = sh.ConvertJSONToXElement(kvp.Value, "Parameters");
                                 string filters = "";
                                 foreach (XElement element in xi.Element("Parameters").Elements())
                                 {
@@ -289,7 +279,7 @@ namespace BrateVia.Processing
                     }
 
                     // For each of the business objects contained in the DataModel, call the query the B.O.
-                    string returnedRows = belmevel.QueryForTiles(objectNameArray, sKeyXml, metadataFieldName, filterValues, metadataValues);
+                    string returnedRows = sysClient.QueryForTiles(objectNameArray, sKeyXml, metadataFieldName, filterValues, metadataValues);
 
                     CallbackIndex = inputData.CallbackIndex;
                     return returnedRows;
@@ -425,7 +415,7 @@ namespace BrateVia.Processing
             catch (Exception e)
             {
                 CallbackMethod = "sysproInterop.interopCallbackReceived";
-                CallbackIndex = InputBlobObject.CallbackIndex;
+                CallbackIndex = inputData.CallbackIndex;
                 string sMessage = e.Message;
                 if(e.InnerException != null)
                 {
