@@ -6,17 +6,17 @@ namespace BrateVia.Helpers
     {
         public static DisplayColors GetComplementaryColor1(this DisplayColors value)
         {
-            return (DisplayColors)(int)(value + 1);
+            return value + 1;
         }
 
         public static DisplayColors GetComplementaryColor2(this DisplayColors value)
         {
-            return (DisplayColors)(int)(value + 2);
+            return value + 2;
         }
 
         public static DisplayColors GetComplementaryColor3(this DisplayColors value)
         {
-            return (DisplayColors)(int)(value + 3);
+            return value + 3;
         }
     }
 }

@@ -91,8 +91,7 @@ namespace BrateVia.Interop
             FusionServiceClient.SessionId = _SessionId;
             // The session id must be stored before this call, because GetClient reads the static
             // SessionId for the header.
-            string returnvalue = await this.CallServiceGet("api/UXPushWeb/InitializeSession", "SessionId=" + Uri.EscapeDataString(FusionServiceClient.SessionId) + "&ConnectionId=" + Uri.EscapeDataString(ConnectionId) + "&SYSPROXml=" + Uri.EscapeDataString(SYSPROXml));
-            return returnvalue;
+            return await this.CallServiceGet("api/UXPushWeb/InitializeSession", "SessionId=" + Uri.EscapeDataString(FusionServiceClient.SessionId) + "&ConnectionId=" + Uri.EscapeDataString(ConnectionId) + "&SYSPROXml=" + Uri.EscapeDataString(SYSPROXml));
         }
 
         /// <summary>
@@ -131,32 +130,27 @@ namespace BrateVia.Interop
 
         public async Task<string> InitializeHtmlForScreen(string RawJson)
         {
-            string returnvalue = await this.CallServicePost("api/UXPushWeb/InitializeHtmlForScreen", RawJson);
-            return returnvalue;
+            return await this.CallServicePost("api/UXPushWeb/InitializeHtmlForScreen", RawJson);
         }
 
         public async Task<string> InitializeHtmlForDesignerScreen(string RawJson)
         {
-            string returnvalue = await this.CallServicePost("api/UXPushWeb/InitializeHtmlForDesignerScreen", RawJson);
-            return returnvalue;
+            return await this.CallServicePost("api/UXPushWeb/InitializeHtmlForDesignerScreen", RawJson);
         }
 
         public async Task<string> InitializeHtmlForModal(string RawJson)
         {
-            string returnvalue = await this.CallServicePost("api/UXPushWeb/InitializeHtmlForModal", RawJson);
-            return returnvalue;
+            return await this.CallServicePost("api/UXPushWeb/InitializeHtmlForModal", RawJson);
         }
 
         public async Task<string> RenderHtmlAndSend(string RawJson)
         {
-            string returnvalue = await this.CallServicePost("api/UXPushWeb/RenderHtmlAndSend", RawJson);
-            return returnvalue;
+            return await this.CallServicePost("api/UXPushWeb/RenderHtmlAndSend", RawJson);
         }
 
         public async Task<string> SetAvailableFields(string RawJson)
         {
-            string returnvalue = await this.CallServicePost("api/UXPushWeb/SetAvailableFields", RawJson);
-            return returnvalue;
+            return await this.CallServicePost("api/UXPushWeb/SetAvailableFields", RawJson);
         }
 
         /// <summary>

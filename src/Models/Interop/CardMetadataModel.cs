@@ -13,9 +13,9 @@ namespace BrateVia.Models.Interop
             // A value with no semicolon, and also null, gives a one-item list holding that value,
             // so callers can get [null]. "A;B;" gives an empty trailing entry.
             if (!string.IsNullOrEmpty(BusinessObject) &&
-                BusinessObject.Contains(char.Parse(";")))
+                BusinessObject.Contains(';'))
             {
-                return BusinessObject.Split(char.Parse(";")).ToList();
+                return BusinessObject.Split(';').ToList();
             }
             else
             {
