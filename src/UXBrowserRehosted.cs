@@ -75,7 +75,7 @@ namespace BrateVia
                 wbRehostedMain.ContextMenuStrip = cmsClipboardOptions;
             }
             // Registration happens in both modes. Dispose removes the entry again.
-            CachedBrowser.Add((UXBrowserRehosted)this);
+            CachedBrowser.Add(this);
         }
 
         Assembly CurrentDomain_AssemblyResolve(object sender, ResolveEventArgs args)
@@ -111,8 +111,7 @@ namespace BrateVia
 
                 if (System.IO.File.Exists(CurrentStartPath))
                 {
-                    Assembly MyData = Assembly.LoadFrom(CurrentStartPath);
-                    return MyData;
+                    return Assembly.LoadFrom(CurrentStartPath);
                 }
                 else
                     return null;
@@ -187,12 +186,12 @@ namespace BrateVia
 
                 BrateVia.Models.MainLayout ModelIn = null;
 
-                int lastIndexOfmd = ModelInRawFilePath.LastIndexOf(".");
+                int lastIndexOfDot = ModelInRawFilePath.LastIndexOf(".");
                 // Greater than zero, so a path whose only dot is the first character gets no
                 // help-tour lookup.
-                if (lastIndexOfmd > 0)
+                if (lastIndexOfDot > 0)
                 {
-                    String possibleHelpTourFile = ModelInRawFilePath.Insert(lastIndexOfmd, "_HelpTour");
+                    String possibleHelpTourFile = ModelInRawFilePath.Insert(lastIndexOfDot, "_HelpTour");
                     if (System.IO.File.Exists(possibleHelpTourFile))
                     {
                         // Deserialised early only when a help tour exists, because the model must
@@ -204,11 +203,10 @@ namespace BrateVia
 
                 if (!SharedHelpers.SilentMode)
                 {
-                    string ExtraParameters = "";
                     // Templates and environment must be ready before rendering.
                     // InitializeTemplates can itself switch SilentMode on; the layout then goes
                     // the silent way.
-                    InitializeTemplates(LayoutFilename, ExtraParameters);
+                    InitializeTemplates(LayoutFilename, "");
                     if (SharedHelpers.SilentMode)
                     {
                         OpenQueryLayoutFull(ModelInRawFilePath, LayoutFilename);
@@ -280,8 +278,7 @@ namespace BrateVia
 
                 if (!SharedHelpers.SilentMode)
                 {
-                    string ExtraParameters = "";
-                    InitializeTemplates(LayoutFilename, ExtraParameters);
+                    InitializeTemplates(LayoutFilename, "");
                     if (SharedHelpers.SilentMode)
                     {
                         OpenVisualBuilder(ModelInRawFilePath, LayoutFilename);
@@ -289,8 +286,7 @@ namespace BrateVia
                     }
 
                     SerializationHelper HelperMethod = new SerializationHelper();
-                    MainLayout ModelIn = null;
-                    ModelIn = HelperMethod.Deserialize<MainLayout>(ModelInRaw);
+                    MainLayout ModelIn = HelperMethod.Deserialize<MainLayout>(ModelInRaw);
                     // Kept so GetModel, GetMainLayoutModel and UpdateVisualBuilderLayout work
                     // against the layout being designed.
                     LayoutModelLoaded = ModelIn;
@@ -377,7 +373,7 @@ namespace BrateVia
             {
                 if (!SharedHelpers.SilentMode)
                 {
-                    Thread ThreadStart = new Thread(() =>
+                    Thread TemplatesThread = new Thread(() =>
                     {
                         try
                         {
@@ -390,8 +386,8 @@ namespace BrateVia
                     });
                     // STA is set because the template work runs through the scripting interface,
                     // which is COM-exposed to the browser.
-                    ThreadStart.SetApartmentState(ApartmentState.STA);
-                    ThreadStart.Start();
+                    TemplatesThread.SetApartmentState(ApartmentState.STA);
+                    TemplatesThread.Start();
                 }
                 // DirectCall forces the host query even if settings were loaded before, so this
                 // path always refreshes them.
@@ -777,8 +773,7 @@ namespace BrateVia
                     FusionServiceClient clientIn = new FusionServiceClient();
                     // Arguments must hold at least one element. An empty array throws and yields
                     // "".
-                    var  InvokeResult = Task.Run(async () => await clientIn.InvokeScriptOnClient((String)Arguments.First())).Result;
-                    return InvokeResult;
+                    return Task.Run(async () => await clientIn.InvokeScriptOnClient((String)Arguments.First())).Result;
 
                 }
             }
@@ -828,8 +823,6 @@ namespace BrateVia
         private String BindDataInFull(String Parameter1, string Parameter2)
         {
             SerializationHelper HelperMethod = new SerializationHelper();
-            SYSPROCommunication SYSPROComms = new SYSPROCommunication();
-            StringBuilder SYSPROFunctionToBeCalled = new StringBuilder();
             DataInBindModel DataInBindJson = new DataInBindModel();
             DataInBindJson.Application = "ARSPEN";
             // ComponentName is set only when Parameter2 is empty. A non-empty Parameter2 is not
@@ -843,7 +836,6 @@ namespace BrateVia
 
         public String BindDataInFullXml(String Parameter1, string Parameter2)
         {
-            SerializationHelper HelperMethod = new SerializationHelper();
             var fileData = System.IO.File.ReadAllText(Parameter1, Encoding.GetEncoding(SharedHelpers.Charset));
             return BindDataInFullRawXml(fileData, Parameter2);
         }
@@ -859,7 +851,6 @@ namespace BrateVia
 
         public String BindToolbarXml(String Parameter1, string Parameter2)
         {
-            SerializationHelper HelperMethod = new SerializationHelper();
             var fileData = System.IO.File.ReadAllText(Parameter1, Encoding.GetEncoding(SharedHelpers.Charset));
             return BindToolbarRawXml(fileData, Parameter2);
         }
@@ -875,8 +866,6 @@ namespace BrateVia
         private String BindToolbar(String Parameter1, string Parameter2)
         {
             SerializationHelper HelperMethod = new SerializationHelper();
-            SYSPROCommunication SYSPROComms = new SYSPROCommunication();
-            StringBuilder SYSPROFunctionToBeCalled = new StringBuilder();
             DataInBindModel DataInBindJson = new DataInBindModel();
             DataInBindJson.Application = "";
             // As in BindDataInFull, a non-empty Parameter2 leaves ComponentName at the model
@@ -891,7 +880,6 @@ namespace BrateVia
         public string CreateGridList(string Parameter1, string Parameter2)
         {
             SerializationHelper HelperMethod = new SerializationHelper();
-            StringBuilder SYSPROFunctionToBeCalled = new StringBuilder();
             BrateVia.Models.Other.GridDataModel GridDataInBind = new BrateVia.Models.Other.GridDataModel();
 
             //First parameter is the field to display the data in
@@ -909,7 +897,6 @@ namespace BrateVia
         public string RefreshGridList(string Parameter1, string Parameter2)
         {
             SerializationHelper HelperMethod = new SerializationHelper();
-            StringBuilder SYSPROFunctionToBeCalled = new StringBuilder();
             BrateVia.Models.Other.GridDataModel GridDataInBind = new BrateVia.Models.Other.GridDataModel();
 
             //First parameter is the field to display the data in
@@ -924,7 +911,6 @@ namespace BrateVia
         public string AppendToGridList(string Parameter1, string Parameter2)
         {
             SerializationHelper HelperMethod = new SerializationHelper();
-            StringBuilder SYSPROFunctionToBeCalled = new StringBuilder();
             BrateVia.Models.Other.GridDataModel GridDataInBind = new BrateVia.Models.Other.GridDataModel();
 
             //First parameter is the field to display the data in
@@ -939,8 +925,6 @@ namespace BrateVia
         public string ShowPopupDialog(string Parameter1, string Parameter2)
         {
             SerializationHelper HelperMethod = new SerializationHelper();
-            SYSPROCommunication SYSPROComms = new SYSPROCommunication();
-            StringBuilder SYSPROFunctionToBeCalled = new StringBuilder();
          
             RenderAndCallIntoHtml("showPopupDialog", "", Parameter1);
 
@@ -979,10 +963,6 @@ namespace BrateVia
 
         public string ShowTaskDialog(string Parameter1, string Parameter2)
         {
-            SerializationHelper HelperMethod = new SerializationHelper();
-            SYSPROCommunication SYSPROComms = new SYSPROCommunication();
-            StringBuilder SYSPROFunctionToBeCalled = new StringBuilder();
-
             RenderAndCallIntoHtml("showTaskDialog", "", Parameter1);
 
 
@@ -1094,7 +1074,6 @@ namespace BrateVia
                 SetEnvironmentParameters("");
             }
             string output = "";
-            SerializationHelper HelperMethod = new SerializationHelper();
             String Alias = "";
             String KeyTable = "";
             String KeyField = "";
@@ -1213,8 +1192,7 @@ namespace BrateVia
 
         public void OpenIconSelection(string LayoutFilename, string Parameter2)
         {
-            string ExtraParameters = "";
-            InitializeTemplates(LayoutFilename, ExtraParameters);
+            InitializeTemplates(LayoutFilename, "");
             System.IO.File.WriteAllText(Parameter2, HtmlGenerationHelpers.RenderIconSelection());
             wbRehostedMain.Navigate(new Uri(Parameter2));
         }
@@ -1527,8 +1505,6 @@ namespace BrateVia
                 SYSPROCommunication SYSPROComms = new SYSPROCommunication();
                 StringBuilder SYSPROFunctionToBeCalled = new StringBuilder();
                 string SYSPROKeyXml = "";
-
-                Dictionary<string, string> TilePropertyDictionary = new Dictionary<string, string>();
 
                 // A JSON empty string literal ("\"\"") is treated like no data.
                 if (!string.IsNullOrEmpty(SYSPROKeyData) && SYSPROKeyData != "\"\"")
@@ -1866,7 +1842,7 @@ namespace BrateVia
                 components.Dispose();
             }
             // Removed so silent-mode callbacks stop targeting a disposed control.
-            CachedBrowser.Remove((UXBrowserRehosted)this);
+            CachedBrowser.Remove(this);
             AppDomain.CurrentDomain.AssemblyResolve -= CurrentDomain_AssemblyResolve;
             base.Dispose(disposing);
         }

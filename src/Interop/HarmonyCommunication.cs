@@ -56,7 +56,6 @@ namespace BrateVia.Interop
         {
             HtmlInterop = htmlInterop;
             SessionId = HtmlInterop.GetHarmonySession();
-            SYSPROKeyData = "";
             SYSPROKeyData = _SYSPROKeyData;
         }
 
@@ -151,8 +150,7 @@ namespace BrateVia.Interop
             HttpResponseMessage OutputData = await thisClient.GetAsync(new Uri(MethodName + "?" + ParametersIn, UriKind.Relative));
             if (!(OutputData.IsSuccessStatusCode))
             {
-                Exception exceptReturn = await CreateExceptionFromResponseErrors(OutputData);
-                throw exceptReturn;
+                throw await CreateExceptionFromResponseErrors(OutputData);
             }
 
             return await OutputData.Content.ReadAsStringAsync();
@@ -165,8 +163,7 @@ namespace BrateVia.Interop
             HttpResponseMessage OutputData = await thisClient.PostAsJsonAsync(new Uri(MethodName, UriKind.Relative), ParametersIn);
             if (!(OutputData.IsSuccessStatusCode))
             {
-                Exception exceptReturn = await CreateExceptionFromResponseErrors(OutputData);
-                throw exceptReturn;
+                throw await CreateExceptionFromResponseErrors(OutputData);
             }
 
             return await OutputData.Content.ReadAsStringAsync();
@@ -184,8 +181,6 @@ namespace BrateVia.Interop
                 {
                     try
                     {
-                        SYSPROCommunication sysClient = new SYSPROCommunication();
-
                         CreateSession().Wait();
                         HarmonyInitialized = true;
                     }
@@ -277,39 +272,39 @@ namespace BrateVia.Interop
                 foreach (XElement xRow in xquery.Element("Component").Elements("Row"))
                 {
 
-                    var cmd = new HarmonyWidget();
-                    cmd.ComponentId = xRow.Element("ComponentId").Value;
-                    cmd.ComponentName = xRow.Element("Name").Value;
+                    var component = new HarmonyWidget();
+                    component.ComponentId = xRow.Element("ComponentId").Value;
+                    component.ComponentName = xRow.Element("Name").Value;
                     if (xRow.Element("ControllerName") != null)
                     {
-                        cmd.ControllerName = xRow.Element("ControllerName").Value;
+                        component.ControllerName = xRow.Element("ControllerName").Value;
                     }
                     
-                    cmd.ComponentDescription = xRow.Element("ComponentDescription").Value;
+                    component.ComponentDescription = xRow.Element("ComponentDescription").Value;
                     // An empty KeyFieldName falls back to the Insights key path.
                     if (string.IsNullOrEmpty(xRow.Element("KeyFieldName").Value))
                     {
-                        cmd.ParentFieldPath = "Fields.SYSPROKeyData.Insights.Value";
+                        component.ParentFieldPath = "Fields.SYSPROKeyData.Insights.Value";
                     }
                     else
                     {
-                        cmd.ParentFieldPath = string.Format("Fields.SYSPROKeyData.{0}.Value", xRow.Element("KeyFieldName").Value);
+                        component.ParentFieldPath = string.Format("Fields.SYSPROKeyData.{0}.Value", xRow.Element("KeyFieldName").Value);
                     }
                     
                     var componentLayout = xRow.Element("ComponentLayout").Value;
 
                     // Every returned row is cached, not only ComponentId, so the other components
                     // will be served from cache later.
-                    if (!HarmonyComponentCache.ContainsKey(cmd.ComponentId)) { HarmonyComponentCache.Add(cmd.ComponentId, cmd); }
-                    else { HarmonyComponentCache[cmd.ComponentId] = cmd; }
+                    if (!HarmonyComponentCache.ContainsKey(component.ComponentId)) { HarmonyComponentCache.Add(component.ComponentId, component); }
+                    else { HarmonyComponentCache[component.ComponentId] = component; }
 
-                    if (!HarmonyComponentHtmlCache.ContainsKey(cmd.ComponentId))
+                    if (!HarmonyComponentHtmlCache.ContainsKey(component.ComponentId))
                     {
-                        HarmonyComponentHtmlCache.Add(cmd.ComponentId, componentLayout);
+                        HarmonyComponentHtmlCache.Add(component.ComponentId, componentLayout);
                     }
                     else
                     {
-                        HarmonyComponentHtmlCache[cmd.ComponentId] = componentLayout;
+                        HarmonyComponentHtmlCache[component.ComponentId] = componentLayout;
                     }
                 }
 

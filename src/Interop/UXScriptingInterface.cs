@@ -57,11 +57,11 @@ namespace BrateVia.Interop
 
                 ModelProcessor mp = new ModelProcessor(this);
 
-                string sOutput = string.Empty;
+                string sCallbackIndex = string.Empty;
                 string sScriptName = string.Empty;
-                string output = mp.callFromScriptHandler(input, ref sOutput, ref sScriptName);
+                string output = mp.callFromScriptHandler(input, ref sCallbackIndex, ref sScriptName);
 
-                owner.InvokeSYSPROScriptFunction(sScriptName, output, sOutput);
+                owner.InvokeSYSPROScriptFunction(sScriptName, output, sCallbackIndex);
             }
             catch (Exception ex)
             {
@@ -194,20 +194,19 @@ namespace BrateVia.Interop
                 {
                     return (BrateVia.Models.Other.FileModel)owner.Invoke(new Func<BrateVia.Models.Other.FileModel>(() =>
                     {
-                        string sFilter = string.Empty;
-                        OpenFileDialog sfd = new OpenFileDialog();
+                        OpenFileDialog ofd = new OpenFileDialog();
 
                         //Images
                         //HTML Files
-                        sfd.Filter = DialogType.ToCSSClass();
+                        ofd.Filter = DialogType.ToCSSClass();
 
-                        if (sfd.ShowDialog() == DialogResult.OK)
+                        if (ofd.ShowDialog() == DialogResult.OK)
                         {
-                            string fileExtentionName = Path.GetExtension(sfd.FileName);
-                            string fileAsBase64 = Convert.ToBase64String(File.ReadAllBytes(sfd.FileName));
+                            string fileExtentionName = Path.GetExtension(ofd.FileName);
+                            string fileAsBase64 = Convert.ToBase64String(File.ReadAllBytes(ofd.FileName));
 
                             newModel.FileExt = fileExtentionName;
-                            newModel.FilePath = sfd.FileName;
+                            newModel.FilePath = ofd.FileName;
                             newModel.FileBase64 = fileAsBase64;
                         }
                         else
@@ -221,21 +220,20 @@ namespace BrateVia.Interop
                 }
                 else
                 {
-                    string sFilter = string.Empty;
-                    OpenFileDialog sfd = new OpenFileDialog();
+                    OpenFileDialog ofd = new OpenFileDialog();
 
                     //Images
                     //HTML Files
-                    sfd.Filter = DialogType.ToCSSClass();
+                    ofd.Filter = DialogType.ToCSSClass();
 
-                    if (sfd.ShowDialog() == DialogResult.OK)
+                    if (ofd.ShowDialog() == DialogResult.OK)
                     {
 
-                        string fileExtentionName = Path.GetExtension(sfd.FileName);
-                        string fileAsBase64 = Convert.ToBase64String(File.ReadAllBytes(sfd.FileName));
+                        string fileExtentionName = Path.GetExtension(ofd.FileName);
+                        string fileAsBase64 = Convert.ToBase64String(File.ReadAllBytes(ofd.FileName));
 
                         newModel.FileExt = fileExtentionName;
-                        newModel.FilePath = sfd.FileName;
+                        newModel.FilePath = ofd.FileName;
                         newModel.FileBase64 = fileAsBase64;
                     }
                     else
@@ -573,9 +571,7 @@ namespace BrateVia.Interop
         {
             string XmlIn = GenerateXmlForTiles(ListOfTiles, SYSPROKeyData, BusinessObject, TileParameters, TileTypeNames);
 
-            string result = this.CallBusinessObjectQueryJSON(BusinessObject, XmlIn);
-
-            return result;
+            return this.CallBusinessObjectQueryJSON(BusinessObject, XmlIn);
         }
 
         public List<BrateVia.Models.Other.PredictiveSearchModel> PerformPredictiveSearch(string ParentName, string SearchText)
