@@ -1503,7 +1503,7 @@ namespace BrateVia
                 SerializationHelper HelperMethod = new SerializationHelper();
 
                 SYSPROCommunication SYSPROComms = new SYSPROCommunication();
-                StringBuilder SYSPROFunctionToBeCalled = new StringBuilder();
+                StringBuilder XmlQueryOut = new StringBuilder();
                 string SYSPROKeyXml = "";
 
                 // A JSON empty string literal ("\"\"") is treated like no data.
@@ -1525,19 +1525,19 @@ namespace BrateVia
                         QueryParametersXmlNodes += ParameterNode.ToString();
                     }
                 }
-                SYSPROFunctionToBeCalled.Append("<Query>");
-                SYSPROFunctionToBeCalled.Append("<Options>");
-                SYSPROFunctionToBeCalled.Append("<QueryType>D</QueryType>");
-                SYSPROFunctionToBeCalled.Append("</Options>");
-                SYSPROFunctionToBeCalled.Append(SYSPROKeyXml);
-                SYSPROFunctionToBeCalled.Append("<Tiles>");
-                SYSPROFunctionToBeCalled.Append("<Tile>");
-                SYSPROFunctionToBeCalled.Append("<Name>" + System.Security.SecurityElement.Escape(TileTypeDetail) + "</Name>");
-                SYSPROFunctionToBeCalled.Append(QueryParametersXmlNodes);
-                SYSPROFunctionToBeCalled.Append("</Tile>");
-                SYSPROFunctionToBeCalled.Append("</Tiles>");
-                SYSPROFunctionToBeCalled.Append("</Query>");
-                string XmlResults = SYSPROComms.CallBusinessObjectQuery("COMQTL", SYSPROFunctionToBeCalled.ToString());
+                XmlQueryOut.Append("<Query>");
+                XmlQueryOut.Append("<Options>");
+                XmlQueryOut.Append("<QueryType>D</QueryType>");
+                XmlQueryOut.Append("</Options>");
+                XmlQueryOut.Append(SYSPROKeyXml);
+                XmlQueryOut.Append("<Tiles>");
+                XmlQueryOut.Append("<Tile>");
+                XmlQueryOut.Append("<Name>" + System.Security.SecurityElement.Escape(TileTypeDetail) + "</Name>");
+                XmlQueryOut.Append(QueryParametersXmlNodes);
+                XmlQueryOut.Append("</Tile>");
+                XmlQueryOut.Append("</Tiles>");
+                XmlQueryOut.Append("</Query>");
+                string XmlResults = SYSPROComms.CallBusinessObjectQuery("COMQTL", XmlQueryOut.ToString());
 
                 var FilePath = System.IO.Path.GetTempFileName();
                 System.IO.File.WriteAllText(FilePath, XmlResults);
